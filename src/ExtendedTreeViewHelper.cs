@@ -22,8 +22,6 @@ using TorneTec.Hbc.Data;
 using TorneTec.Hbc.Data.Helpers.Helpers;
 using TorneTec.Hbc.Data.Helpers.Misc;
 using EIFManager.Basic;
-using Functor = torneTec.Common.Foundation.BasicDataStructureInterfaces.Functor;
-using NTuple = torneTec.Common.Foundation.FundamentalTypes.NTuple;
 
 namespace torneTec.EIF.GUI.Library
 {

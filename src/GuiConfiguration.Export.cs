@@ -18,11 +18,8 @@ using TorneTec.Hbc.Data.Helpers;
 using TorneTec.Hbc.Data.Helpers.DataAccessor;
 using TorneTec.Hbc.Data.Helpers.Helpers;
 using TorneTec.Hbc.Data.Helpers.Misc;
-using TorneTec.Hbc.Data.Helpers.Operations;
 using TorneTec.Hbc.Data.Kernel;
-using TorneTec.Hbc.Data.Kernel.Builder;
 using TorneTec.Hbc.Data.Kernel.Serialization;
-using TorneTec.Hbc.Data.Kernel.Serialization.Deserialization;
 
 using System.Collections;
 using torneTec.Common.Foundation.GUIDataStructures.Column;

@@ -45,7 +45,7 @@ namespace torneTec.EIF.GUI.Library
                 {
                     // Every value in filterList must be a FilterObj, or this cast throws.
                     FilterObj fo = (FilterObj)value;
-                    if (fo.Show != FilterOptions.show)
+                    if (fo.Show != FilterOptions.SHOW)
                     {
                         // Filtering is activated -> change filter icon
                         somethings_filtered = true;

@@ -26,7 +26,6 @@ using torneTec.Common.Foundation.GUIDataStructures.ControlSelector;
 // HBC specific Data structures and help functions
 using TorneTec.Hbc.Data.Helpers.Misc;
 using TorneTec.Hbc.Data.Helpers.DataAccessor;
-using TorneTec.Hbc.Data.Helpers.AccessBuilder;
 
 using TorneTec.Hbc.Data.Helpers.Helpers;
 

@@ -253,7 +253,7 @@ namespace torneTec.EIF.GUI.Library
         /// </summary>
         private Bitmap GetImageForEntities(Occurrence.Flags flags)
         {
-            List<Bitmap> filterImages = this.guiconfig.GetIconsFromDictionary<Occurrence.Flags>("tornetec_eif_swmodule_occurrence", flags, 0);
+            List<Bitmap> filterImages = this.guiconfig.GetIconsFromDictionary("tornetec_eif_swmodule_occurrence", flags, 0);
             Bitmap filterIcon = null;
             Bitmap displayIcon = null;
             if (filterImages.Count == 1)
