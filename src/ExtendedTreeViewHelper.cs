@@ -2,26 +2,21 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using torneTec.Common.Collections;
 using torneTec.Common.ExtendedTreeView;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using torneTec.Common.Foundation.BasicDataStructures.Containers;
 using torneTec.Common.Foundation.BasicDataStructures.Enumerable;
 using torneTec.Common.Foundation.BasicDataStructures.Misc;
 using torneTec.Common.Foundation.BasicDataStructures.Property;
-using torneTec.Common.Foundation.BasicDataStructures.ReadSet;
 using torneTec.Common.Foundation.FundamentalTypes;
 using torneTec.Common.Foundation.GUIDataStructures.ControlSelector;
 using torneTec.Common.Foundation.GUIDataStructures.Misc;
 using torneTec.Common.Foundation.GUIInterfaces;
 using torneTec.Common.TreeView;
 using torneTec.EIF.GUI.Definitions.Interfaces;
-using torneTec.EIF.GUI.Library.TreeViewHelper;
-using torneTec.EIF.GUI.Misc;
 using TorneTec.Hbc.Data;
 using TorneTec.Hbc.Data.Helpers.Helpers;
 using TorneTec.Hbc.Data.Helpers.Misc;
-using EIFManager.Basic;
 
 namespace torneTec.EIF.GUI.Library
 {

@@ -8,7 +8,6 @@ using System.IO;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using TorneTec.Hbc.Data;
-using torneTec.EIF.Datamanager.Definitions;
 using System.Xml;
 using torneTec.Common.Foundation.BasicDataStructures.Misc;
 using System.Linq;

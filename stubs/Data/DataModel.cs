@@ -39,7 +39,7 @@ namespace TorneTec.Hbc.Data.Kernel
     {
         internal readonly string Type;
         internal readonly Dictionary<string, object> Values = new Dictionary<string, object>();
-        internal ModelObject(string type) { Type = type; }
+        internal ModelObject(string type) { Type = string.Intern(type); }
     }
 
     /// <summary>A stored relation: top nodes and parent to children edges.</summary>

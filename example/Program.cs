@@ -1,0 +1,103 @@
+// The host's part of the example: the main window the library plugs into (menu strip, search box, filter
+// indicator) and the configuration browser and property tree it hands out, side by side.
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using torneTec.EIF;
+using torneTec.EIF.Dataobject.Definitions.SWModule;
+using torneTec.EIF.GUI.Definitions;
+using torneTec.EIF.GUI.Definitions.Interfaces;
+using torneTec.EIF.GUI.Library;
+using Object = torneTec.EIF.Object;
+
+namespace ExampleHost
+{
+    public static class Program
+    {
+        [STAThread]
+        public static void Main(string[] args)
+        {
+            Application.EnableVisualStyles();
+            Form form = new Form();
+            Start(form, new HostTool(), args);
+            Application.Run(form);
+        }
+
+        /// <summary>
+        /// Registers the components, builds the window and joins the library to it; a project path given as the
+        /// first argument is opened.
+        /// </summary>
+        public static GuiConfiguration Start(Form form, HostTool tool, string[] args)
+        {
+            tool.Register();
+            ExtendedTreeViewHelper treeHelper = new ExtendedTreeViewHelper(null);
+            PropertyTreeViewHelper propertyHelper = new PropertyTreeViewHelper(null);
+            Object.Register("torneTec.EIF.ExtendedTreeViewHelper", () => treeHelper);
+            Object.Register("torneTec.EIF.PropertyTreeViewHelper", () => propertyHelper);
+
+            form.Text = "ECU Interface Manager";
+            form.Width = 900;
+            form.Height = 600;
+            MenuStrip menu = new MenuStrip();
+            ToolStrip bar = new ToolStrip();
+            ToolStripTextBox search = new ToolStripTextBox("Search") { ToolTipText = "Search by name (* matches anything)" };
+            ToolStripLabel filterLabel = new ToolStripLabel("Filter: off");
+            bar.Items.Add(new ToolStripLabel("Search:"));
+            bar.Items.Add(search);
+            bar.Items.Add(filterLabel);
+            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 500 };
+            form.Controls.Add(split);
+            form.Controls.Add(bar);
+            form.Controls.Add(menu);
+            form.MainMenuStrip = menu;
+
+            GuiConfiguration gui = new GuiConfiguration(null);
+            Container handle = new Container("Handle", "EIF");
+            handle.Add("Tool", Object.CreateObject<Object>("torneTec.EIF.ApplRoot"));
+            gui.Init(handle, new Container("Flags", "EIF"));
+            gui.SetParentObject(form);
+            gui.SetMenuFile(menu);
+            Dictionary<object, object> filters = new Dictionary<object, object>();
+            foreach (Occurrence.Flags flag in Enum.GetValues(typeof(Occurrence.Flags)))
+            {
+                FilterOptions allowed = FilterOptions.SHOW | FilterOptions.HIDE;
+                if (flag == Occurrence.Flags.FUNCTION_CALL)
+                {
+                    allowed |= FilterOptions.HIDE_WITH_CHILDREN;
+                }
+                filters.Add(flag, new FilterObj(flag, flag.ToString(), FilterOptions.SHOW, allowed));
+            }
+            gui.SetFilters(filters);
+            gui.SetMenuView(menu);
+            gui.SetMenuExport(menu);
+            gui.SetMenuHelp(menu);
+
+            object interpreter;
+            Control tree = ((IFGUIExtendedTreeCreateControl)treeHelper).Create("Configuration", "EIF",
+                new List<string> { "BrowserConfiguration.xml" }, null, 2, out interpreter, 120);
+            tree.Dock = DockStyle.Fill;
+            split.Panel1.Controls.Add(tree);
+            gui.SetConfigurationVisibleTreeCtrl(tree);
+            ((IFGUIPropertyTreeCreateControl)propertyHelper).Create(split.Panel2, "Properties",
+                new List<string> { "PropertyConfiguration.xml" });
+
+            tool.FilterIconChanged += (filtered, text) =>
+            {
+                filterLabel.Text = filtered ? "Filter: on" : "Filter: off";
+                filterLabel.ToolTipText = text;
+            };
+            tool.FilterCleared += () => search.Text = "";
+            search.TextChanged += (s, e) => gui.SetFilters(search.Text, false);
+            form.FormClosing += (s, e) => e.Cancel = !gui.ApplicationExit();
+
+            // An empty application is current from the start, so the views are configured through their Reset.
+            gui.CreateApplication(true);
+            gui.MainGUIVisible();
+            if (args.Length > 0)
+            {
+                gui.OpenProject(args[0]);
+            }
+            return gui;
+        }
+    }
+}
