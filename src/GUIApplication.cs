@@ -15,15 +15,15 @@ using System.Linq;
 namespace torneTec.EIF.GUI.Library
 {
     /// <summary>
-    /// Compares paths ignoring case. GetHashCode hashes the string as given, so two paths that
-    /// differ only in case compare equal yet can land in different hash buckets.
+    /// Compares paths ignoring case and separators (both go through FixPath). GetHashCode hashes
+    /// the string as given, so two paths that compare equal can land in different hash buckets.
     /// </summary>
     class PathComparer : IEqualityComparer<string>
     {
         #region IEqualityComparer members
         public bool Equals(string x, string y)
         {
-            return x.ToLower() == y.ToLower();
+            return GuiConfiguration.FixPath(x).ToLower() == GuiConfiguration.FixPath(y).ToLower();
         }
 
         public int GetHashCode(string path)

@@ -689,7 +689,8 @@ namespace torneTec.EIF.GUI.Library
 
                             if (System.IO.Directory.Exists(path))
                             {
-                                path = System.IO.Path.GetFullPath(path);
+                                // FixPath again, since Mono's GetFullPath turns backslashes into slashes.
+                                path = FixPath(System.IO.Path.GetFullPath(path));
 
                                 if (!projPaths.Contains(path, pathComparer))
                                 {

@@ -142,6 +142,11 @@ namespace torneTec.EIF.GUI.Library
             {
                 newDir = "\\\\" + newDir;
             }
+            else if (dir.Trim().StartsWith("/"))
+            {
+                // An absolute Unix path keeps its leading slash.
+                newDir = "/" + newDir;
+            }
             return newDir;
         }
 
