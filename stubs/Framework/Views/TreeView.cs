@@ -55,6 +55,7 @@ namespace torneTec.Common.TreeView
             recolour = (s, e) => Recolour();
             appearanceChanged = (s, e) => Recolour();
             HideSelection = false;
+            DrawMode = TreeViewDrawMode.OwnerDrawText; // rows in their own colours: the selection set's, not the native mark
             LabelEdit = true;
             ImageList = new ImageList { ColorDepth = ColorDepth.Depth32Bit };
             ImageList.Images.Add(new Bitmap(16, 16)); // index 0: no icon
@@ -249,6 +250,18 @@ namespace torneTec.Common.TreeView
             }
         }
 
+        protected override void OnDrawNode(DrawTreeNodeEventArgs e)
+        {
+            base.OnDrawNode(e);
+            var n = e.Node;
+            using (var back = new SolidBrush(n.BackColor.IsEmpty ? BackColor : n.BackColor))
+            {
+                e.Graphics.FillRectangle(back, e.Bounds);
+            }
+            TextRenderer.DrawText(e.Graphics, n.Text, Font, e.Bounds, n.ForeColor.IsEmpty ? ForeColor : n.ForeColor,
+                TextFormatFlags.VerticalCenter | TextFormatFlags.NoPrefix);
+        }
+
         private class NodeAppearance : IAppearance
         {
             public TreeNode Node;
@@ -279,11 +292,15 @@ namespace torneTec.Common.TreeView
             }
         }
 
-        /// <summary>Left click selects (Ctrl: toggles); right click selects the node if needed and shows the context menu.</summary>
+        /// <summary>Left click (not on the plus/minus) selects (Ctrl: toggles); right click selects the node if needed and shows the context menu.</summary>
         protected override void OnNodeMouseClick(TreeNodeMouseClickEventArgs e)
         {
             base.OnNodeMouseClick(e);
             var item = Item(e.Node);
+            if (HitTest(e.Location).Location == TreeViewHitTestLocations.PlusMinus)
+            {
+                return; // only expands or collapses
+            }
             if (e.Button == MouseButtons.Left)
             {
                 Select(item, (ModifierKeys & Keys.Control) != 0);
