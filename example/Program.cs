@@ -45,8 +45,9 @@ namespace ExampleHost
             bar.Items.Add(new ToolStripLabel("Search:"));
             bar.Items.Add(search);
             bar.Items.Add(filterLabel);
-            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 500 };
+            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill };
             form.Controls.Add(split);
+            split.SplitterDistance = 500; // once docked, so that it is not scaled with the split's first size
             form.Controls.Add(bar);
             form.Controls.Add(menu);
             form.MainMenuStrip = menu;

@@ -220,7 +220,7 @@ namespace torneTec.EIF.Datamanager.Palladion
 {
     using torneTec.EIF.Dataobject.Definitions.SWModule;
 
-    /// <summary>The data manager's model: version, entity types, stored hierarchy and the host's default library.</summary>
+    /// <summary>The data manager's model: version, entity types, stored hierarchy and the host's default library (IsValid: false marks an error).</summary>
     public static class DefaultModel
     {
         public const int Version = 2;
@@ -240,7 +240,7 @@ namespace torneTec.EIF.Datamanager.Palladion
                 Add(m, OccurrenceType, "Cycle", Occurrence.Flags.FUNCTION_CALL | Occurrence.Flags.STATIC, scheduler);
                 IObjectBase cycle = Add(m, FunctionType, "Cycle", 0, null);
                 Add(m, OccurrenceType, "ReadInputs", Occurrence.Flags.INLINE, cycle);
-                Add(m, OccurrenceType, "CanSend", Occurrence.Flags.EXTERN, cycle);
+                m.SetValue(Add(m, OccurrenceType, "CanSend", Occurrence.Flags.EXTERN, cycle), "IsValid", false);
                 m.SetValue(m.CreateObject(StatusType), "Name", "OK");
             }
             return m;
@@ -251,6 +251,8 @@ namespace torneTec.EIF.Datamanager.Palladion
             IObjectBase o = m.CreateObject(type);
             m.SetValue(o, "Name", name);
             m.SetValue(o, "Flags", (uint)flags);
+            m.SetValue(o, "IsDisabled", false);
+            m.SetValue(o, "IsValid", true);
             m.AddEdge(HierarchyRelation, parent, o);
             return o;
         }
