@@ -323,6 +323,8 @@ namespace torneTec.EIF.GUI.Library
 
             // A fresh empty application is always active, even after closing.
             dataManagement = CreateApplication(true);
+            // The cached name-search relations belong to the closed application.
+            regexRelCache.Clear();
 
             if (savedProjectName != "")
             {
@@ -770,11 +772,17 @@ namespace torneTec.EIF.GUI.Library
 
         private void FilterToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            // The dialog sets Show of the filter objects as the user picks; Cancel puts the old values back.
+            List<GUI.Definitions.FilterOptions> shown = filterList.Values.Select(f => ((GUI.Definitions.FilterObj)f).Show).ToList();
             FilterDialog dlg = new FilterDialog(filterList,this);
             if (dlg.ShowDialog(mainForm) == DialogResult.OK)
             {
                 UpdateListForRelations();
                 RefillConfigTrees();
+            }
+            else
+            {
+                for (int i = 0; i < shown.Count; i++) ((GUI.Definitions.FilterObj)filterList.Values.ElementAt(i)).Show = shown[i];
             }
         }
 
