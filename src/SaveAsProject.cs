@@ -10,6 +10,8 @@ using torneTec.EIF.Tools;
 
 namespace torneTec.EIF.GUI.Library
 {
+    // The help id (GetType().GUID) .NET derives from the type and assembly name; Mono gives an empty one.
+    [System.Runtime.InteropServices.Guid("d5c5245a-c534-3b71-aaa2-e3ae26cf0b04")]
     public partial class SaveAsProject : Form
     {
         #region Fields

@@ -12,6 +12,8 @@ using torneTec.EIF.Dataobject.Definitions.SWModule;
 
 namespace torneTec.EIF.GUI.Library
 {
+    // The help id (GetType().GUID) .NET derives from the type and assembly name; Mono gives an empty one.
+    [System.Runtime.InteropServices.Guid("7e3865b2-328a-32dc-9b66-c3a0c3b80acc")]
     public class FilterDialog : Form
     {
         private const string SHOW_NAME = "Show";
