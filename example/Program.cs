@@ -8,6 +8,7 @@ using torneTec.EIF.Dataobject.Definitions.SWModule;
 using torneTec.EIF.GUI.Definitions;
 using torneTec.EIF.GUI.Definitions.Interfaces;
 using torneTec.EIF.GUI.Library;
+using TorneTec.Hbc.Data;
 using Object = torneTec.EIF.Object;
 
 namespace ExampleHost
@@ -24,10 +25,10 @@ namespace ExampleHost
         }
 
         /// <summary>
-        /// Registers the components, builds the window and joins the library to it; a project path given as the
-        /// first argument is opened.
+        /// Registers the components, builds the window and joins the library to it with the given filters (by default
+        /// one per occurrence flag, all shown); a project path given as the first argument is opened.
         /// </summary>
-        public static GuiConfiguration Start(Form form, HostTool tool, string[] args)
+        public static GuiConfiguration Start(Form form, HostTool tool, string[] args, Dictionary<object, object> filters = null)
         {
             tool.Register();
             ExtendedTreeViewHelper treeHelper = new ExtendedTreeViewHelper(null);
@@ -41,6 +42,7 @@ namespace ExampleHost
             MenuStrip menu = new MenuStrip();
             ToolStrip bar = new ToolStrip();
             ToolStripTextBox search = new ToolStripTextBox("Search") { ToolTipText = "Search by name (* matches anything)" };
+            search.TextBox.MinimumSize = new System.Drawing.Size(160, 0); // Mono sizes the box to its text otherwise
             ToolStripLabel filterLabel = new ToolStripLabel("Filter: off");
             bar.Items.Add(new ToolStripLabel("Search:"));
             bar.Items.Add(search);
@@ -57,15 +59,18 @@ namespace ExampleHost
             gui.Init(handle, new Container("Flags", "EIF"));
             gui.SetParentObject(form);
             gui.SetMenuFile(menu);
-            Dictionary<object, object> filters = new Dictionary<object, object>();
-            foreach (Occurrence.Flags flag in Enum.GetValues(typeof(Occurrence.Flags)))
+            if (filters == null)
             {
-                FilterOptions allowed = FilterOptions.SHOW | FilterOptions.HIDE;
-                if (flag == Occurrence.Flags.FUNCTION_CALL)
+                filters = new Dictionary<object, object>();
+                foreach (Occurrence.Flags flag in Enum.GetValues(typeof(Occurrence.Flags)))
                 {
-                    allowed |= FilterOptions.HIDE_WITH_CHILDREN;
+                    FilterOptions allowed = FilterOptions.SHOW | FilterOptions.HIDE;
+                    if (flag == Occurrence.Flags.FUNCTION_CALL)
+                    {
+                        allowed |= FilterOptions.HIDE_WITH_CHILDREN;
+                    }
+                    filters.Add(flag, new FilterObj(flag, flag.ToString(), FilterOptions.SHOW, allowed));
                 }
-                filters.Add(flag, new FilterObj(flag, flag.ToString(), FilterOptions.SHOW, allowed));
             }
             gui.SetFilters(filters);
             gui.SetMenuView(menu);
@@ -87,7 +92,11 @@ namespace ExampleHost
                 filterLabel.ToolTipText = text;
             };
             tool.FilterCleared += () => search.Text = "";
-            search.TextChanged += (s, e) => gui.SetFilters(search.Text, false);
+            search.TextChanged += (s, e) =>
+            {
+                gui.SetFilters(search.Text, false);
+                PrintNameSearch(gui, search.Text);
+            };
             form.FormClosing += (s, e) => e.Cancel = !gui.ApplicationExit();
 
             // An empty application is current from the start, so the views are configured through their Reset.
@@ -98,6 +107,24 @@ namespace ExampleHost
                 gui.OpenProject(args[0]);
             }
             return gui;
+        }
+
+        /// <summary>Prints what the name-search relation holds (the matches with their ancestors), as paths.</summary>
+        private static void PrintNameSearch(GuiConfiguration gui, string text)
+        {
+            IRelationAccessor relation = gui.GetFilterRelation() as IRelationAccessor;
+            if (relation == null) return;
+            IDataAccessor<string> name = ((Access)gui.GetManagementAccess()).DataAspect.GetDataAccessor<string>("Name");
+            List<string> paths = new List<string>();
+            Action<IObjectBase, string> add = null;
+            add = (node, path) =>
+            {
+                path += name.GetValue(node);
+                paths.Add(path);
+                foreach (IObjectBase child in relation.Children(node)) add(child, path + "/");
+            };
+            foreach (IObjectBase top in relation.TopNodes) add(top, "");
+            Console.WriteLine("[SEARCH] '{0}': {1}", text, string.Join(", ", paths));
         }
     }
 }

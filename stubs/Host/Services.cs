@@ -44,12 +44,13 @@ namespace torneTec.EIF
         public void Config(object tool, Form owner)
         {
             configured.Add(Object.GetInterface<object>(tool));
-            Console.WriteLine("[EXPORT] configured for '{0}'", owner.Text);
+            Console.WriteLine("[EXPORT] configured with {0} for '{1}'", Object.GetInterface<object>(tool).GetType().Name, owner.Text);
         }
 
         public void Perform(object tool, Form owner)
         {
-            Console.WriteLine(PerformIsAllowed(tool) ? "[EXPORT] performed for '{0}'" : "[EXPORT] not configured for '{0}'", owner.Text);
+            Console.WriteLine(PerformIsAllowed(tool) ? "[EXPORT] performed with {0} for '{1}'" : "[EXPORT] not configured with {0} for '{1}'",
+                Object.GetInterface<object>(tool).GetType().Name, owner.Text);
         }
 
         public bool ConfigureIsAllowed(object tool) { return Object.GetInterface<object>(tool) is Datamanager.IFDataManager; }
