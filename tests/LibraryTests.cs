@@ -1,6 +1,7 @@
 // Tests of the library as the example host starts it: menus, the default library written by Init, the icon
 // library and the group names read from the working directory.
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -15,12 +16,16 @@ namespace Tests
     public class Host : IDisposable
     {
         public readonly Form Form = new Form();
-        public readonly HostTool Tool = new HostTool();
+        public readonly HostTool Tool;
         public readonly GuiConfiguration Gui;
 
-        public Host()
+        public Host() : this(new HostTool(), null) { }
+
+        /// <summary>With another host tool or other filters than the example's own.</summary>
+        internal Host(HostTool tool, Dictionary<object, object> filters)
         {
-            Gui = ExampleHost.Program.Start(Form, Tool, new string[0]);
+            Tool = tool;
+            Gui = ExampleHost.Program.Start(Form, Tool, new string[0], filters);
         }
 
         public void Dispose()
