@@ -94,8 +94,16 @@ namespace ExampleHost
             tool.FilterCleared += () => search.Text = "";
             search.TextChanged += (s, e) =>
             {
-                gui.SetFilters(search.Text, false);
-                PrintNameSearch(gui, search.Text);
+                try
+                {
+                    gui.SetFilters(search.Text, false);
+                    PrintNameSearch(gui, search.Text);
+                }
+                catch (ArgumentException ex)
+                {
+                    // Regex characters other than * . [ ] reach the regex as they are, e.g. an unclosed "(".
+                    Console.WriteLine("[SEARCH] '{0}': {1}", search.Text, ex.Message);
+                }
             };
             form.FormClosing += (s, e) => e.Cancel = !gui.ApplicationExit();
 
