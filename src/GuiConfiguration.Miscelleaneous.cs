@@ -57,6 +57,8 @@ namespace torneTec.EIF.GUI.Library
             // Activate Wait dialog
             blockOperations = true;
 
+            // A Unix path has slashes; FixPath gives the backslashes split on below.
+            projectPath = FixPath(projectPath).TrimEnd('\\');
             string resource2 = projectPath.Substring(0, projectPath.LastIndexOf("\\"));
             int idx = resource2.LastIndexOf("\\") + 1;
 
@@ -598,6 +600,8 @@ namespace torneTec.EIF.GUI.Library
                     }
                 }
             }
+            // Mono keeps the owner after ShowDialog; left to the finalizer, the dialog would touch the main form at exit.
+            saveAsProjectDlg.Dispose();
         }
 
         private void SaveProjectToolStripMenuItem_Click(object sender, EventArgs e)
@@ -730,7 +734,7 @@ namespace torneTec.EIF.GUI.Library
             if (!String.IsNullOrEmpty(savedProjectName))
             {
                 string projectDir = savedProjectPath + savedProjectName;
-                System.Diagnostics.Process.Start("explorer.exe", projectDir);
+                System.Diagnostics.Process.Start("explorer.exe", "\"" + projectDir + "\""); // quoted: Mono passes it through a shell
             }
         }
 

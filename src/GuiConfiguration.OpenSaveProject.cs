@@ -95,7 +95,8 @@ namespace torneTec.EIF.GUI.Library
                             
                             if (Directory.Exists(path))
                             {
-                                path = System.IO.Path.GetFullPath(path);
+                                // FixPath again, since Mono's GetFullPath turns backslashes into slashes.
+                                path = FixPath(System.IO.Path.GetFullPath(path));
                                 if (!rootDirs.Contains(path, pathComparer))
                                 {
                                     rootDirs.Add(path);
@@ -173,7 +174,8 @@ namespace torneTec.EIF.GUI.Library
             error = "The path '" + rootFolder + "' is not a valid directory path. ";            
             try
             {
-                rootFolderAbs = Path.GetFullPath(p);
+                // FixPath again, since Mono's GetFullPath turns backslashes into slashes.
+                rootFolderAbs = FixPath(Path.GetFullPath(p));
 
                 // Tries to open the path
                 
