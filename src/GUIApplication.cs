@@ -179,11 +179,10 @@ namespace torneTec.EIF.GUI.Library
                                 // for the real load.
                                 this.GetDataModelPartVersion(xmlReader, out oldVersionDataModel);
                             }
-                            // A migration is needed only when the file is older than the model and
-                            // its version could be read. A -1 stays -1 only if the loop below
-                            // never finds a DataModelPart element, because TryParse sets 0 when
-                            // the attribute is missing or unparsable. A newer file is loaded as it
-                            // is.
+                            // A migration is needed only when the file is older than the model.
+                            // TryParse sets 0 when the attribute or the DataModelPart element is
+                            // missing or unparsable, so the version is never -1 here. A newer
+                            // file is loaded as it is.
                             if (versionCurrentDataModel > oldVersionDataModel  && oldVersionDataModel != -1)
                             {
                                 IFWait.AddMessage(waitHandle, 0, moduleStr, "Migrating project '{0}' ...", projectNameOnly);
@@ -419,9 +418,8 @@ namespace torneTec.EIF.GUI.Library
         {
             reader.MoveToContent();
             reader.Read();
-            // No end-of-file check. Once the reader hits end of file, Name becomes empty and the
-            // loop never ends.
-            while ("DataModelPart" != reader.Name)
+            // Stops at end of file; the version then reads as 0.
+            while ("DataModelPart" != reader.Name && !reader.EOF)
             {
                 reader.Read();
             }
