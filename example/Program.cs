@@ -95,7 +95,8 @@ namespace ExampleHost
             gui.MainGUIVisible();
             if (args.Length > 0)
             {
-                gui.OpenProject(args[0]);
+                // Once the window shows: a message box of the load must not run the menu update before.
+                form.Shown += (s, e) => gui.OpenProject(args[0]);
             }
             return gui;
         }
