@@ -1,0 +1,332 @@
+// Tests of the project jobs (new, open, recent, close, save, save as, migrate, import, explore, exit, command
+// line) as the example host joins the library, and of the rules they rest on; modal dialogs are driven around.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using System.Xml;
+using torneTec.Common.Foundation.FundamentalTypes;
+using torneTec.Common.Foundation.GUIDataStructures.Menus;
+using torneTec.EIF;
+using torneTec.EIF.Datamanager.Palladion;
+using torneTec.EIF.GUI.Definitions.Interfaces;
+using torneTec.EIF.GUI.Library;
+using TorneTec.Hbc.Data;
+using Xunit;
+
+namespace Tests
+{
+    public class ProjectTests : IDisposable
+    {
+        private readonly string root = GuiConfiguration.FixPath(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
+        private readonly Host host = new Host();
+        private readonly StringWriter output = new StringWriter();
+        private readonly TextWriter stdout = Console.Out;
+
+        public ProjectTests()
+        {
+            Directory.CreateDirectory(root);
+            GuiConfiguration.SaveRootDirectories(new List<string> { root }, root);
+            Console.SetOut(output);
+        }
+
+        public void Dispose()
+        {
+            Console.SetOut(stdout);
+            host.Dispose();
+            Directory.Delete(root, true);
+        }
+
+        /// <summary>A project folder (eifproject.cfg) with a project file holding the given functions, if any.</summary>
+        private string Project(string name, int version, params string[] functions)
+        {
+            Directory.CreateDirectory(root + name);
+            File.WriteAllText(root + name + "\\eifproject.cfg", "");
+            string file = root + name + "\\Project.EIFP";
+            if (functions.Length > 0)
+            {
+                File.WriteAllText(file, "<DataModel><DataModelPart version=\"" + version + "\"/>" + string.Concat(functions.Select((f, i) =>
+                    "<Object id=\"" + i + "\" type=\"" + DefaultModel.FunctionType + "\"><Value name=\"Name\" type=\"System.String\">" + f +
+                    "</Value></Object><Edge relation=\"" + DefaultModel.HierarchyRelation + "\" child=\"" + i + "\"/>")) + "</DataModel>");
+            }
+            return file;
+        }
+
+        private List<IObjectBase> FunctionObjects()
+        {
+            return ((Access)host.Gui.GetKernelAccess()).DataAspect.GetRelationAccessor(DefaultModel.FunctionType + "Entities").TopNodes.ToList();
+        }
+
+        private List<string> Functions()
+        {
+            IDataAccessor<string> name = ((Access)host.Gui.GetKernelAccess()).DataAspect.GetDataAccessor<string>("Name");
+            return FunctionObjects().Select(name.GetValue).ToList();
+        }
+
+        /// <summary>Renames the first function inside a recorded write transaction, as an edit in a view does.</summary>
+        private void RenameFirstFunction(string newName)
+        {
+            Access management = (Access)host.Gui.GetManagementAccess();
+            IAccessTransaction t = management.TransactionAspect.StartWriteTransaction(true, true);
+            ((Access)host.Gui.GetKernelAccess()).DataAspect.GetDataAccessor<string>("Name").SetterFunction
+                .Apply(new Pair<IObjectBase, string>(FunctionObjects()[0], newName));
+            management.TransactionAspect.EndWriteTransaction(t);
+        }
+
+        /// <summary>The drop-down items of a menu item, built as when it opens.</summary>
+        private static List<ToolStripItem> Items(ToolStripItem item)
+        {
+            var menu = (GeneralMenuItem)item;
+            menu.DropDownItems.Clear();
+            menu.DropDownItemsFunctor(menu);
+            return menu.DropDownItems.OfType<ToolStripItem>().ToList();
+        }
+
+        private ToolStripItem FileItem(string text)
+        {
+            return Items(host.Form.MainMenuStrip.Items[0]).First(i => i.Text == text);
+        }
+
+        private string Title { get { return host.Form.Text; } }
+
+        [Fact]
+        public void NewProjectStepOffersProject001AndTheRootsAndRefusesEmptyOrBadNames()
+        {
+            var step = new ProjectCreateCtrl(GuiConfiguration.GetRootDirectories());
+            Control[] controls;
+            object[] values;
+            step.GetControls(out controls, out values);
+            Assert.Equal("Define a Project", step.GetStepName(""));
+            Assert.Equal("Project_001", values[0]);
+            Assert.Equal(root, ((string[])values[1])[0]);
+            object result;
+            Control invalid;
+            foreach (string bad in new[] { " ", "a*b" })
+            {
+                controls[0].Text = bad;
+                controls[1].Text = root;
+                Assert.False(step.GetValidatedParams(out result, out invalid, false));
+                Assert.Same(controls[0], invalid);
+            }
+            controls[0].Text = "Mine";
+            controls[1].Text = ".\\relative";
+            Assert.False(step.GetValidatedParams(out result, out invalid, false));
+            Assert.Same(controls[1], invalid);
+            controls[1].Text = root;
+            Assert.True(step.GetValidatedParams(out result, out invalid, false));
+            Assert.Equal(new Dictionary<string, object> { { controls[0].Name, "Mine" }, { controls[1].Name, root } }, (Dictionary<string, object>)result);
+        }
+
+        [Fact]
+        public void OpenListsTheRootsProjectsAndOpeningOneClosesAndUnlocksTheCurrent()
+        {
+            string a = Project("A", DefaultModel.Version, "FromA");
+            Project("B", DefaultModel.Version, "FromB");
+            Directory.CreateDirectory(root + "NoProject");
+            using (var select = new SelectProject(root, true))
+            {
+                var list = (ListView)select.Controls.Find("listViewProjects", true)[0];
+                Assert.Equal(new[] { "A", "B" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
+                Assert.Equal(root, select.selectedRoot);
+            }
+            host.Gui.OpenProject(a);
+            Access first = (Access)host.Gui.GetManagementAccess();
+            GuiConfiguration.AddToLastUsedProjects(root + "B");
+            Items(FileItem("Recent Projects")).First(i => (string)i.Tag == root + "B").PerformClick();
+            Assert.Equal(new[] { "FromB" }, Functions());
+            Assert.NotSame(first, host.Gui.GetManagementAccess());
+            Assert.EndsWith("Project: B", Title);
+            Assert.False(File.Exists(root + "A\\lock"));
+            Assert.True(File.Exists(root + "B\\lock"));
+            Assert.Equal(root + "B", GuiConfiguration.GetLastUsedProjects()[0]);
+        }
+
+        [Fact]
+        public void AnOlderProjectIsMigratedThroughATemporaryFileAndMustBeSavedAnew()
+        {
+            string file = Project("Old", DefaultModel.Version - 1, "OldFunc");
+            host.Gui.OpenProject(file);
+            Assert.Equal(new[] { "OldFunc" }, Functions());
+            Assert.Contains("The project 'Old' was automatically migrated.", output.ToString());
+            Assert.True(host.Gui.forceSaveAsAfterMigrate);
+            Assert.False(File.Exists(root + "Old\\Project.EIFPTMP"));
+            Assert.Contains("version=\"" + (DefaultModel.Version - 1) + "\"", File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void RecentProjectsAreNumberedShortenedAndClearedToNoEntries()
+        {
+            string longParent = root + new string('x', 50);
+            Directory.CreateDirectory(longParent + "\\Deep");
+            Directory.CreateDirectory(root + "Short");
+            GuiConfiguration.AddToLastUsedProjects(longParent + "\\Deep");
+            GuiConfiguration.AddToLastUsedProjects(root + "Short");
+            List<ToolStripItem> items = Items(FileItem("Recent Projects"));
+            Assert.Equal("1 " + root + "Short", items[0].Text);
+            Assert.Equal("2 " + longParent.Substring(0, 47) + " ...\\Deep", items[1].Text);
+            string[] lines = items[1].ToolTipText.Split('\n');
+            Assert.Equal(longParent + "\\Deep", string.Concat(lines));
+            Assert.Equal(new[] { 50, longParent.Length + 5 - 50 }, lines.Select(l => l.Length));
+            items.Last().PerformClick();
+            items = Items(FileItem("Recent Projects"));
+            Assert.Equal("No entries", items.Single().Text);
+            Assert.False(items[0].Enabled);
+        }
+
+        [Fact]
+        public void SaveWritesTheChangedModelAndSaveAsProposesAFreeNameInTheRoot()
+        {
+            string file = Project("P", DefaultModel.Version, "F1");
+            host.Gui.OpenProject(file);
+            RenameFirstFunction("Renamed");
+            FileItem("Save Project").PerformClick();
+            Assert.Contains(">Renamed<", File.ReadAllText(file));
+            Directory.CreateDirectory(root + "P_001");
+            using (var dialog = new SaveAsProject(root, "P"))
+            {
+                dialog.Show();
+                Assert.Equal("P_002", dialog.Controls.Find("textBoxProjectName", true)[0].Text);
+                ((Button)dialog.Controls.Find("buttonOK", true)[0]).PerformClick();
+                Assert.Equal(root + "P_002", dialog.SelectedPath);
+            }
+        }
+
+        [Fact]
+        public void CloseLeavesAnEmptyApplicationAndNoLock()
+        {
+            host.Gui.OpenProject(Project("P", DefaultModel.Version, "F1"));
+            Access open = (Access)host.Gui.GetManagementAccess();
+            FileItem("Close Project ...").PerformClick();
+            Assert.Empty(Functions());
+            Assert.NotSame(open, host.Gui.GetManagementAccess());
+            Assert.Equal("ECU Interface Manager", Title);
+            Assert.False(File.Exists(root + "P\\lock"));
+        }
+
+        [Fact]
+        public void ImportedPackagesJoinTheOpenProjectAndAreSavedWithIt()
+        {
+            string file = Project("P", DefaultModel.Version, "F1");
+            Project("Pkg", DefaultModel.Version, "Imported1", "Imported2");
+            host.Gui.OpenProject(file);
+            // What Import Package does after its file dialog: a handle inside a write transaction, then the importer.
+            var flags = new Container("Flags", "EIF");
+            flags.Add(SessionFlags.AccessTransactionInstance);
+            using (Container handle = host.Tool.GetHandle(null, flags))
+            {
+                host.Tool.Import(handle, new Location("file://" + root + "Pkg\\Project.EIFP"), flags);
+            }
+            Assert.Equal(new[] { "F1", "Imported1", "Imported2" }, Functions());
+            FileItem("Save Project").PerformClick();
+            Assert.Contains(">Imported2<", File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void ExploreHandsTheProjectFolderIntactToTheFileManager()
+        {
+            host.Gui.OpenProject(Project("My Project", DefaultModel.Version, "F1"));
+            string bin = root + "bin\\", path = Environment.GetEnvironmentVariable("PATH");
+            Directory.CreateDirectory(bin);
+            File.WriteAllText(bin + "explorer.exe", "#!/bin/sh\nprintf '%s' \"$*\" > \"$0.txt\"\n");
+            Process.Start("chmod", "+x " + bin.Replace('\\', '/') + "explorer.exe").WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", bin.Replace('\\', '/') + ":" + path);
+            try
+            {
+                FileItem("Explore Project Directory").PerformClick();
+                for (int i = 0; i < 100 && !File.Exists(bin + "explorer.exe.txt"); i++) System.Threading.Thread.Sleep(50);
+                System.Threading.Thread.Sleep(100);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+            Assert.Equal(root + "My Project", File.ReadAllText(bin + "explorer.exe.txt"));
+        }
+
+        [Fact]
+        public void ExitWithoutChangesUnlocksTheProject()
+        {
+            host.Gui.OpenProject(Project("P", DefaultModel.Version, "F1"));
+            Assert.True(File.Exists(root + "P\\lock"));
+            Assert.True(host.Gui.ApplicationExit());
+            Assert.False(File.Exists(root + "P\\lock"));
+        }
+
+        [Fact]
+        public void ACommandLineProjectIsOpenedWhenTheWindowShows()
+        {
+            string file = Project("Cmd", DefaultModel.Version, "F1").Replace('\\', '/');
+            using (var form = new Form())
+            {
+                ExampleHost.Program.Start(form, new HostTool(), new[] { file });
+                // Shown without a message loop, which would also run the menu updates of the unshown test windows.
+                typeof(Form).GetMethod("OnShown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { EventArgs.Empty });
+                Assert.EndsWith("Project: Cmd", form.Text);
+                Assert.True(File.Exists(root + "Cmd\\lock"));
+            }
+        }
+
+        [Fact]
+        public void AMissingProjectFileMakesANewProjectFromTheDefaultLibrary()
+        {
+            host.Gui.OpenProject(Project("New", DefaultModel.Version));
+            Assert.Equal(new[] { "Scheduler", "Cycle" }, Functions());
+            Assert.Contains("The project file was not found", output.ToString());
+            Assert.EndsWith("Project: New", Title);
+            Assert.True(File.Exists(root + "New\\lock"));
+        }
+
+        [Fact]
+        public void SavingAReopenedProjectWritesTheSameFile()
+        {
+            string file = Project("New", DefaultModel.Version);
+            host.Gui.OpenProject(file);
+            FileItem("Save Project").PerformClick();
+            string saved = File.ReadAllText(file);
+            Assert.Contains("<DataModelPart version=\"" + DefaultModel.Version + "\" />", saved);
+            GuiConfiguration.AddToLastUsedProjects(root + "New");
+            Items(FileItem("Recent Projects"))[0].PerformClick();
+            Assert.Equal(new[] { "Scheduler", "Cycle" }, Functions());
+            FileItem("Save Project").PerformClick();
+            Assert.Equal(saved, File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void TheSavePromptIsDueAfterARecordedChangeUntilSaved()
+        {
+            host.Gui.OpenProject(Project("P", DefaultModel.Version, "F1"));
+            FieldInfo saved = typeof(GuiConfiguration).GetField("lastTransactionName", BindingFlags.NonPublic | BindingFlags.Instance);
+            var undo = (IFUndoRedo)typeof(GuiConfiguration).GetField("ifundoRedoHelper", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host.Gui);
+            Func<bool> due = () => (string)saved.GetValue(host.Gui) != undo.GetLastTransactionName();
+            Assert.False(due());
+            RenameFirstFunction("Changed");
+            Assert.True(due());
+            FileItem("Save Project").PerformClick();
+            Assert.False(due());
+        }
+
+        [Fact]
+        public void TheVersionScanEndsAtTheEndOfAFileWithoutDataModelPart()
+        {
+            Type application = typeof(GuiConfiguration).Assembly.GetType("torneTec.EIF.GUI.Library.GUIApplication");
+            object current = application.GetField("currentApplication", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            MethodInfo scan = application.GetMethod("GetDataModelPartVersion", BindingFlags.NonPublic | BindingFlags.Instance);
+            var args = new object[] { XmlReader.Create(new StringReader("<Other><Thing/></Other>")), -1 };
+            Assert.True(Task.Run(() => scan.Invoke(current, args)).Wait(2000));
+            Assert.Equal(0, args[1]);
+        }
+
+        [Fact]
+        public void RootsAndCheckedPathsKeepTheBackslashesTheNamesAreSplitOn()
+        {
+            Assert.All(GuiConfiguration.GetRootDirectories(), r => Assert.Equal(GuiConfiguration.FixPath(r), r));
+            string error, abs;
+            Assert.True(GuiConfiguration.ValidatePath(root.Replace('\\', '/'), out error, out abs));
+            Assert.Equal(root, abs);
+        }
+    }
+}
