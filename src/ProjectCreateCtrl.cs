@@ -407,6 +407,7 @@ namespace torneTec.EIF.GUI.Library
                 // The selection is set after saving. It may raise SelectedValueChanged, but
                 // oldSelectedRoot then stops a repeat only if the text is unchanged.
                 this.comboBoxRootFolders.SelectedIndex = index;
+                this.comboBoxRootFolders.Text = fixedPath;
             }
         }
 

@@ -171,6 +171,7 @@ namespace torneTec.EIF.GUI.Library
                 }
                 GuiConfiguration.SaveRootDirectories(this.comboBoxRootFolders.Items.Cast<string>().ToList<string>(), pathFolder);
                 comboBoxRootFolders.SelectedIndex = index;
+                comboBoxRootFolders.Text = pathFolder;
             }
         }
 
