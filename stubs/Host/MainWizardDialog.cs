@@ -1,10 +1,9 @@
-// Stand-in for the host's wizard dialog: one page per control, filled from the defaults in forms[name];
-// each page's validated parameters (IFWizChildControls) are stored back under its name.
+// Stand-in for the host's wizard dialog, for the one page the library passes: filled from the defaults in
+// forms[name]; the page's validated parameters (IFWizChildControls) are stored back under its name on Finish.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Linq;
 using System.Windows.Forms;
 using torneTec.EIF.GUI.Definitions.Interfaces;
 
@@ -13,41 +12,38 @@ namespace torneTec.EIF.Tools
     public class MainWizardDialog : Form
     {
         private readonly Dictionary<string, object> forms;
-        private readonly List<string> names;
-        private readonly List<Control> pages;
-        private readonly Label title = new Label { Dock = DockStyle.Top, Height = 36, Padding = new Padding(12, 10, 0, 0) };
-        private readonly Panel body = new Panel { Dock = DockStyle.Fill };
-        private readonly Button back = new Button { Text = "< Back" }, next = new Button { Text = "Next >" };
+        private readonly string name;
+        private readonly Control page;
         private readonly Button finish = new Button { Text = "Finish" }, cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
-        private int index;
 
         public MainWizardDialog(Dictionary<string, object> forms, List<string> names, List<Control> controls)
         {
             this.forms = forms;
-            this.names = names;
-            pages = controls;
+            name = names[0];
+            page = controls[0];
+            Text = "Wizard - step 1 of 1";
             FormBorderStyle = FormBorderStyle.FixedDialog;
             StartPosition = FormStartPosition.CenterParent;
             MaximizeBox = MinimizeBox = ShowInTaskbar = false;
+            var title = new Label { Dock = DockStyle.Top, Height = 36, Padding = new Padding(12, 10, 0, 0), Text = name };
             title.Font = new Font(Font, FontStyle.Bold);
+            var body = new Panel { Dock = DockStyle.Fill };
             var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 40, FlowDirection = FlowDirection.RightToLeft, Padding = new Padding(8) };
-            buttons.Controls.AddRange(new Control[] { cancel, finish, next, back });
+            buttons.Controls.AddRange(new Control[] { cancel, finish });
             Controls.AddRange(new Control[] { body, buttons, title });
+            AcceptButton = finish;
             CancelButton = cancel;
-            back.Click += (s, e) => ShowPage(index - 1);
-            next.Click += (s, e) => { if (StorePage()) ShowPage(index + 1); };
             finish.Click += (s, e) => { if (StorePage()) DialogResult = DialogResult.OK; };
-            ClientSize = new Size(pages.Max(p => p.Width) + 24, pages.Max(p => p.Height) + 24 + title.Height + buttons.Height);
-            for (int i = 0; i < pages.Count; i++)
+            ClientSize = new Size(page.Width + 24, page.Height + 24 + title.Height + buttons.Height);
+            object defaults;
+            forms.TryGetValue(name, out defaults);
+            foreach (var d in (defaults as Dictionary<string, object>) ?? new Dictionary<string, object>())
             {
-                object defaults;
-                forms.TryGetValue(names[i], out defaults);
-                foreach (var d in (defaults as Dictionary<string, object>) ?? new Dictionary<string, object>())
-                {
-                    foreach (Control c in pages[i].Controls.Find(d.Key, true)) Fill(c, d.Value);
-                }
+                foreach (Control c in page.Controls.Find(d.Key, true)) Fill(c, d.Value);
             }
-            ShowPage(0);
+            page.Location = new Point(12, 12);
+            body.Controls.Add(page);
+            page.Visible = true;
         }
 
         /// <summary>Text boxes get the string; combo boxes the items, the first one selected.</summary>
@@ -66,32 +62,31 @@ namespace torneTec.EIF.Tools
             }
         }
 
-        private void ShowPage(int i)
+        /// <summary>
+        /// Enter is Finish's click with the focus left where it is: Mono would first move it to the button, and the
+        /// page's Leave check would put the last accepted name back before the click reads it.
+        /// </summary>
+        protected override bool ProcessDialogKey(Keys keyData)
         {
-            body.Controls.Clear();
-            index = i;
-            pages[i].Location = new Point(12, 12);
-            body.Controls.Add(pages[i]);
-            pages[i].Visible = true;
-            title.Text = names[i];
-            Text = "Wizard - step " + (i + 1) + " of " + pages.Count;
-            back.Enabled = i > 0;
-            next.Enabled = i < pages.Count - 1;
-            finish.Enabled = !next.Enabled;
-            AcceptButton = next.Enabled ? next : finish;
+            if (keyData == Keys.Enter && !(ActiveControl is IButtonControl))
+            {
+                finish.PerformClick();
+                return true;
+            }
+            return base.ProcessDialogKey(keyData);
         }
 
-        /// <summary>Validates the current page: stores its parameters, or focuses the invalid control and stays.</summary>
+        /// <summary>Validates the page: stores its parameters, or focuses the invalid control and stays.</summary>
         private bool StorePage()
         {
-            var page = pages[index] as IFWizChildControls;
-            if (page == null) return true;
+            var wizardPage = page as IFWizChildControls;
+            if (wizardPage == null) return true;
             object pageParams;
             Control invalid;
-            bool? valid = page.GetValidatedParams(out pageParams, out invalid, true);
+            bool? valid = wizardPage.GetValidatedParams(out pageParams, out invalid, true);
             if (valid == true)
             {
-                forms[names[index]] = pageParams;
+                forms[name] = pageParams;
                 return true;
             }
             if (valid == false && invalid != null) invalid.Focus();
