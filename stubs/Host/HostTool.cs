@@ -30,7 +30,6 @@ namespace torneTec.EIF
 
         /// <summary>Raised by SetToolStripFilterIcon with the filter state and its tooltip.</summary>
         public event Action<bool, string> FilterIconChanged;
-        public event Action SearchBufferCleared;
         public event Action FilterCleared;
 
         /// <summary>Registers this tool as ApplRoot and MainGUI, and the UndoRedoHelper and exporter components.</summary>
@@ -154,7 +153,6 @@ namespace torneTec.EIF
         public void ClearSearchBuffer()
         {
             Console.WriteLine("[SEARCH] cleared");
-            if (SearchBufferCleared != null) SearchBufferCleared();
         }
 
         public void ClearFilter()

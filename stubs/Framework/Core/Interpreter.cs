@@ -1,5 +1,5 @@
 // Stand-in for the maker's framework: the XML command interpreter (SimpleInterpreter, its scopes and
-// documented commands) that the GUI configuration and the views are set up with.
+// commands) that the GUI configuration and the views are set up with.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -28,20 +28,18 @@ namespace torneTec.Common.Foundation.BasicDataStructures.SimpleInterpreter
         }
     }
 
-    /// <summary>A command: what it does with its element, and a text description of its use.</summary>
+    /// <summary>A command: what it does with its element. Its description of use is not kept: nothing reads it.</summary>
     public class DocumentedCommand
     {
         public Functor<XmlNode, object> CommandFunctor;
-        public readonly List<string> Documentation = new List<string>();
 
-        public DocumentedCommand(string description) { Documentation.Add(description); }
-        public void AddAttribute<T>(string name, string text, string values) { Add<T>("Attribute " + name, text, values); }
-        public void AddRole<T>(string name, string text, string values) { Add<T>("Role " + name, text, values); }
-        public void AddMultiRole<T>(string name, string text, string values) { Add<T>("Roles " + name, text, values); }
-        public void AddArgument<T>(string name, string text, string values) { Add<T>("Argument " + name, text, values); }
-        public void SetReturn<T>(string text, string values) { Add<T>("Returns", text, values); }
-        public void AddIndex(params string[] words) { Documentation.Add("Index: " + string.Join(", ", words)); }
-        private void Add<T>(string what, string text, string values) { Documentation.Add(what + " (" + typeof(T).Name + "): " + text + " " + values); }
+        public DocumentedCommand(string description) { }
+        public void AddAttribute<T>(string name, string text, string values) { }
+        public void AddRole<T>(string name, string text, string values) { }
+        public void AddMultiRole<T>(string name, string text, string values) { }
+        public void AddArgument<T>(string name, string text, string values) { }
+        public void SetReturn<T>(string text, string values) { }
+        public void AddIndex(params string[] words) { }
     }
 
     /// <summary>

@@ -1,10 +1,9 @@
 // Stand-in for the maker's GUI framework: the property column, the translated read set and the
-// default control selector (a combo box for one setting).
+// default control selector functor (which makes none).
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Forms;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using torneTec.Common.Foundation.BasicDataStructures.Column;
 using torneTec.Common.Foundation.BasicDataStructures.Property;
@@ -95,41 +94,11 @@ namespace torneTec.Common.Foundation.GUIDataStructures.ControlSelector
 {
     public static class ControlSelectorHelper
     {
-        /// <summary>
-        /// Selectors are combo boxes showing a setting's value (offering false and true for a bool); the
-        /// value picked is written into the settings, then changed (may be null) is called.
-        /// </summary>
+        /// <summary>Makes no selectors: the library names no settings to show them for (see ExtendedTreeView.Create).</summary>
         public static Functor<IProperty<string, object>, string, IControlSelector> GetDefaultControlSelectorFunctor(
             VoidFunctor<IProperty<string, object>, string, object> changed = null)
         {
-            return (prop, name) =>
-            {
-                var box = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 160 };
-                VoidFunctor<object, PropertyChangedEventArgs<string, object>> show = (s, e) =>
-                {
-                    var v = prop.GetterFunction.Apply(name) ?? "";
-                    box.Items.Clear();
-                    box.Items.AddRange(v is bool ? new object[] { false, true } : new[] { v });
-                    box.SelectedItem = v;
-                };
-                box.SelectionChangeCommitted += (s, e) =>
-                {
-                    prop.SetterFunction.Apply(new Pair<string, object>(name, box.SelectedItem));
-                    if (changed != null)
-                    {
-                        changed(prop, name, box.SelectedItem);
-                    }
-                };
-                prop.Changed += show;
-                box.Disposed += (s, e) => prop.Changed -= show;
-                show(null, null);
-                return new Selector { Control = box };
-            };
-        }
-
-        private class Selector : IControlSelector
-        {
-            public Control Control { get; set; }
+            return (prop, name) => null;
         }
     }
 }

@@ -1,5 +1,4 @@
-// Stand-in for the maker's extended tree view: a TreeView<T> with selectors for some of its
-// settings above it, and regular-expression filters per column.
+// Stand-in for the maker's extended tree view: a TreeView<T> with regular-expression filters per column.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,18 +24,11 @@ namespace torneTec.Common.ExtendedTreeView
             Controls.Add(TreeView);
         }
 
-        /// <summary>A view with a selector (from selectorFunctor) for each named setting; names may be null.</summary>
+        /// <summary>A new view; the library names no settings, so it shows no selectors for them.</summary>
         public static ExtendedTreeView<T> Create(IProperty<string, object> settings,
             Functor<IProperty<string, object>, string, IControlSelector> selectorFunctor, IEnumerable<string> names)
         {
-            var v = new ExtendedTreeView<T>();
-            var bar = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
-            bar.Controls.AddRange((names ?? new string[0]).Select(n => selectorFunctor(settings, n).Control).ToArray());
-            if (bar.Controls.Count > 0)
-            {
-                v.Controls.Add(bar);
-            }
-            return v;
+            return new ExtendedTreeView<T>();
         }
 
         public void AddInheritControl(Control ctrl) { ctrl.Controls.Add(this); }
@@ -54,8 +46,8 @@ namespace torneTec.Common.ExtendedTreeView
     }
 
     /// <summary>
-    /// Filter texts per column caption (SetFilter); a tree view shows only the rows passing the filter
-    /// that GetColumnFilterPropertyFunctor (forest, column, text) makes for each of them.
+    /// Filter texts per column caption (the library sets none); a tree view shows only the rows passing the
+    /// filter that GetColumnFilterPropertyFunctor (forest, column, text) makes for each of them.
     /// </summary>
     public class IndependentColumnFilters<T>
     {
@@ -88,20 +80,6 @@ namespace torneTec.Common.ExtendedTreeView
             view = v.TreeView;
             view.NodeFilter = t => view.Columns == null || view.Columns.TopNodes.All(c =>
                 !filters.ContainsKey(c.Caption) || GetColumnFilterPropertyFunctor(view.Forest, c, filters[c.Caption])(t));
-        }
-
-        /// <summary>Sets (null or empty: removes) the filter text of the column with that caption.</summary>
-        public void SetFilter(string caption, string text)
-        {
-            filters.Remove(caption);
-            if (!string.IsNullOrEmpty(text))
-            {
-                filters[caption] = text;
-            }
-            if (view != null)
-            {
-                view.Repopulate();
-            }
         }
     }
 }

@@ -2,7 +2,6 @@
 // selection, columns, hierarchy and context menus, and control selectors.
 using System.Collections.Generic;
 using System.Drawing;
-using System.Windows.Forms;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 
 namespace torneTec.Common.Foundation.BasicDataStructures.Column
@@ -58,9 +57,8 @@ namespace torneTec.Common.Foundation.GUIInterfaces
 
 namespace torneTec.Common.Foundation.GUIDataStructures.ControlSelector
 {
-    /// <summary>A control that shows and changes one setting.</summary>
+    /// <summary>A control that shows and changes one setting (the library only passes them on).</summary>
     public interface IControlSelector
     {
-        Control Control { get; }
     }
 }
