@@ -93,13 +93,9 @@ namespace TorneTec.Hbc.Data.Kernel
         public Access GetRelatedAccess(string name) { return name == "Serialization" ? Model.Kernel : null; }
     }
 
-    internal sealed class Tx : IAccessTransaction { public string Name { get; set; } }
+    internal sealed class Tx : IAccessTransaction { }
 
-    internal sealed class Generator<T> : IGenerator<T>
-    {
-        internal Functor<T> Create;
-        public T Generate() { return Create(); }
-    }
+    internal sealed class Generator<T> : IGenerator<T> { }
 
     /// <summary>
     /// The model both accesses share. Changes made inside a write transaction raise their events when the
@@ -352,12 +348,9 @@ namespace TorneTec.Hbc.Data.Kernel
         IDataAccessor<T> IDataAspect.GetDataAccessor<T>(string name, params object[] args) { return Accessor<T>(name); }
         IDataAccessor<T> IDataAspect.GetDataAccessor1<T>(string name, IList args) { return Accessor<T>(name); }
 
-        IGenerator<T> IDataAspect.GetGenerator1<T>(string name, IList args)
-        {
-            return new Generator<T> { Create = () => (T)CreateObject(name) };
-        }
+        IGenerator<T> IDataAspect.GetGenerator1<T>(string name, IList args) { return new Generator<T>(); }
 
-        IAccessTransaction ITransactionAspect.StartReadTransaction() { return new Tx { Name = "Read" }; }
+        IAccessTransaction ITransactionAspect.StartReadTransaction() { return new Tx(); }
         void ITransactionAspect.EndReadTransaction(IAccessTransaction transaction) { }
         IAccessTransaction ITransactionAspect.StartWriteTransaction(bool recorded, bool raiseEvents) { return StartWrite("Write", recorded); }
         IAccessTransaction ITransactionAspect.StartWriteTransaction(string name) { return StartWrite(name ?? "Write", true); }
@@ -369,7 +362,7 @@ namespace TorneTec.Hbc.Data.Kernel
                 writeName = name;
                 recorded = record;
             }
-            return new Tx { Name = name };
+            return new Tx();
         }
 
         void ITransactionAspect.EndWriteTransaction(IAccessTransaction transaction)

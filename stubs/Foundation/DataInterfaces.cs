@@ -23,12 +23,10 @@ namespace TorneTec.Hbc.Data
 
     public interface IGenerator<T>
     {
-        T Generate();
     }
 
     public interface IAccessTransaction
     {
-        string Name { get; }
     }
 
     public interface IDataAspect

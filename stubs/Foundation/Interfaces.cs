@@ -87,10 +87,9 @@ namespace torneTec.Common.Foundation.BasicDataStructureInterfaces
         void EndTransaction();
     }
 
-    /// <summary>A node of a property tree: a named value of some object.</summary>
+    /// <summary>A node of a property tree: a value of some object.</summary>
     public interface IGenericObject
     {
-        string Name { get; }
     }
 }
 
@@ -103,13 +102,11 @@ namespace torneTec.Common.Foundation.FundamentalTypes
         public Pair(A first, B second) { First = first; Second = second; }
     }
 
-    /// <summary>Three-valued truth: False, True or Undefined (treated as false).</summary>
+    /// <summary>The truth type of settable functions, converted to and from bool.</summary>
     public struct Bool3
     {
         private readonly int value;
         public Bool3(bool b) { value = b ? 1 : 0; }
-        public static readonly Bool3 Undefined = new Bool3(-1);
-        private Bool3(int v) { value = v; }
         public static explicit operator bool(Bool3 b) { return b.value == 1; }
         public static implicit operator Bool3(bool b) { return new Bool3(b); }
     }

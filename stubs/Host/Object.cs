@@ -47,11 +47,11 @@ namespace torneTec.EIF
     {
         private readonly Dictionary<object, object> entries = new Dictionary<object, object>();
         private readonly List<object> items = new List<object>();
-        private readonly string name, type;
         /// <summary>Run once by Dispose (e.g. ends the write transaction the handle was given in).</summary>
         public Action DisposeAction;
 
-        public Container(string name, string type) { this.name = name; this.type = type; }
+        /// <summary>name and type are not needed here.</summary>
+        public Container(string name, string type) { }
 
         public void Add(object key, object value) { entries[key] = value; }
         public void Add(object item) { items.Add(item); }
@@ -71,7 +71,7 @@ namespace torneTec.EIF
 
         public Container Clone()
         {
-            var c = new Container(name, type);
+            var c = new Container(null, null);
             foreach (var e in entries) c.entries.Add(e.Key, e.Value);
             c.items.AddRange(items);
             return c;
