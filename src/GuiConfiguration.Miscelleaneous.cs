@@ -786,7 +786,10 @@ namespace torneTec.EIF.GUI.Library
             }
             else
             {
-                for (int i = 0; i < shown.Count; i++) ((GUI.Definitions.FilterObj)filterList.Values.ElementAt(i)).Show = shown[i];
+                for (int i = 0; i < shown.Count; i++)
+                {
+                    ((GUI.Definitions.FilterObj)filterList.Values.ElementAt(i)).Show = shown[i];
+                }
             }
         }
 
