@@ -36,7 +36,7 @@ namespace ExampleHost
             Object.Register("torneTec.EIF.ExtendedTreeViewHelper", () => treeHelper);
             Object.Register("torneTec.EIF.PropertyTreeViewHelper", () => propertyHelper);
 
-            form.Text = "ECU Interface Manager";
+            form.Text = "Example Host";
             form.Width = 900;
             form.Height = 600;
             MenuStrip menu = new MenuStrip();

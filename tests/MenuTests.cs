@@ -218,7 +218,7 @@ namespace Tests
             OpenProject();
             Assert.False(Item("Export", "Perform").Enabled);
             Item("Export", "Configure").PerformClick();
-            Assert.Contains("[EXPORT] configured with HostTool for 'ECU Interface Manager    Project: P'", printed.ToString());
+            Assert.Contains("[EXPORT] configured with HostTool for 'Example Host    Project: P'", printed.ToString());
             Item("Export", "Perform").PerformClick();
             Assert.Contains("[EXPORT] performed with HostTool", printed.ToString());
 
@@ -234,7 +234,7 @@ namespace Tests
             foreach (string item in new[] { "Contents", "Search", "Using torneTec HelpDesk" })
             {
                 Item("Help", item).PerformClick();
-                Assert.Contains("[HELP] " + item + " (from 'ECU Interface Manager')", printed.ToString());
+                Assert.Contains("[HELP] " + item + " (from 'Example Host')", printed.ToString());
             }
         }
 

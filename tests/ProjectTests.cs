@@ -203,7 +203,7 @@ namespace Tests
             FileItem("Close Project ...").PerformClick();
             Assert.Empty(Functions());
             Assert.NotSame(open, host.Gui.GetManagementAccess());
-            Assert.Equal("ECU Interface Manager", Title);
+            Assert.Equal("Example Host", Title);
             Assert.False(File.Exists(root + "P\\lock"));
         }
 
