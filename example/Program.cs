@@ -2,13 +2,16 @@
 // indicator) and the configuration browser and property tree it hands out, side by side.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
+using torneTec.Common.TreeView;
 using torneTec.EIF;
 using torneTec.EIF.Dataobject.Definitions.SWModule;
 using torneTec.EIF.GUI.Definitions;
 using torneTec.EIF.GUI.Definitions.Interfaces;
 using torneTec.EIF.GUI.Library;
 using TorneTec.Hbc.Data;
+using TorneTec.Hbc.Data.Helpers.Misc;
 using Object = torneTec.EIF.Object;
 
 namespace ExampleHost
@@ -84,6 +87,20 @@ namespace ExampleHost
             tree.Dock = DockStyle.Fill;
             split.Panel1.Controls.Add(tree);
             gui.SetConfigurationVisibleTreeCtrl(tree);
+            // Each fill shows what the filters let through (and the column filter): no occurrence with a flag whose
+            // option is not SHOW, and while a name search is on only what its relation holds, and the group rows.
+            TreeView<IObjectBase> view = (TreeView<IObjectBase>)tree;
+            var columnFilter = view.NodeFilter;
+            view.NodeFilter = o =>
+            {
+                Occurrence.Flags flags = ((Access)gui.GetManagementAccess()).DataAspect.GetDataAccessor<Occurrence.Flags>("Flags").GetValue(o);
+                IRelationAccessor relation = gui.GetFilterRelation() as IRelationAccessor;
+                Func<IEnumerable<IObjectBase>, bool> holds = null;
+                holds = nodes => nodes.Any(n => n == o || holds(relation.Children(n)));
+                return (columnFilter == null || columnFilter(o))
+                    && ((Dictionary<Occurrence.Flags, FilterOptions>)gui.GetFilters()).All(f => (flags & f.Key) == 0 || f.Value == FilterOptions.SHOW)
+                    && (relation == null || o is IGroup || holds(relation.TopNodes));
+            };
             ((IFGUIPropertyTreeCreateControl)propertyHelper).Create(split.Panel2, "Properties",
                 new List<string> { "PropertyConfiguration.xml" });
 
@@ -98,12 +115,12 @@ namespace ExampleHost
                 try
                 {
                     gui.SetFilters(search.Text, false);
-                    PrintNameSearch(gui, search.Text);
                 }
                 catch (ArgumentException ex)
                 {
                     // Regex characters other than * . [ ] reach the regex as they are, e.g. an unclosed "(".
                     Console.WriteLine("[SEARCH] '{0}': {1}", search.Text, ex.Message);
+                    gui.SetFilters("", false); // the browser's next fill asks for the relation of a valid pattern
                 }
             };
             form.FormClosing += (s, e) => e.Cancel = !gui.ApplicationExit();
@@ -117,24 +134,6 @@ namespace ExampleHost
                 form.Shown += (s, e) => gui.OpenProject(args[0]);
             }
             return gui;
-        }
-
-        /// <summary>Prints what the name-search relation holds (the matches with their ancestors), as paths.</summary>
-        private static void PrintNameSearch(GuiConfiguration gui, string text)
-        {
-            IRelationAccessor relation = gui.GetFilterRelation() as IRelationAccessor;
-            if (relation == null) return;
-            IDataAccessor<string> name = ((Access)gui.GetManagementAccess()).DataAspect.GetDataAccessor<string>("Name");
-            List<string> paths = new List<string>();
-            Action<IObjectBase, string> add = null;
-            add = (node, path) =>
-            {
-                path += name.GetValue(node);
-                paths.Add(path);
-                foreach (IObjectBase child in relation.Children(node)) add(child, path + "/");
-            };
-            foreach (IObjectBase top in relation.TopNodes) add(top, "");
-            Console.WriteLine("[SEARCH] '{0}': {1}", text, string.Join(", ", paths));
         }
     }
 }

@@ -90,6 +90,15 @@ namespace Tests
             return paths;
         }
 
+        /// <summary>The names of the rows the browser holds, in their order.</summary>
+        private List<string> Rows()
+        {
+            var browser = (TreeView)host.Form.Controls.OfType<SplitContainer>().Single().Panel1.Controls[0];
+            Func<TreeNodeCollection, IEnumerable<string>> names = null;
+            names = nodes => nodes.Cast<TreeNode>().SelectMany(n => new[] { Regex.Split(n.Text.Trim(), @"\s{2,}")[0] }.Concat(names(n.Nodes)));
+            return names(browser.Nodes).ToList();
+        }
+
         [Fact]
         public void FilterDialogListsEachFilterWithItsIconStripAndTheOptionsItAllows()
         {
@@ -125,6 +134,8 @@ namespace Tests
             var external = new FilterObj(Occurrence.Flags.EXTERN, "Extern", FilterOptions.SHOW, All);
             var filters = new Dictionary<object, object> { { 1, calls }, { 2, inline }, { 3, external } };
             Start(null, filters).SetFilters(filters);
+            OpenProject();
+            Assert.Equal(new[] { "All Functions", "Scheduler", "Occurrences", "Init", "Cycle", "Cycle", "Occurrences", "CanSend" }, Rows());
             Assert.Equal("Filter: on", Indicator().Text);
             Assert.Equal("Standard Filter: Calls, Extern", Indicator().ToolTipText);
             var perFlag = (Dictionary<Occurrence.Flags, FilterOptions>)host.Gui.GetFilters();
@@ -141,6 +152,10 @@ namespace Tests
             host.Gui.SetFilters(filters);
             Assert.Equal("Filter: off", Indicator().Text);
             Assert.Equal("", Indicator().ToolTipText);
+            // The browser judges the filters again when it is filled, e.g. for the project opened anew.
+            Item("File", "Close Project").PerformClick();
+            OpenProject();
+            Assert.Contains("ReadInputs", Rows());
         }
 
         [Fact]
@@ -163,8 +178,10 @@ namespace Tests
 
             gui.SetFilters("cycle.10*[1]", false);
             Assert.Equal(new[] { "Main", "Main/Cycle.10ms[1]" }, Found());
+            Assert.Equal(new[] { "All Functions", "Main", "Cycle.10ms[1]" }, Rows());
             Assert.Equal("Filter: on", Indicator().Text);
             gui.SetFilters("", false);
+            Assert.Equal(new[] { "All Functions", "Main", "Cycle.10ms[1]", "Cycle_10ms[1]", "Idle", "ACycle.10ms[1]" }, Rows());
             Assert.Null(gui.GetFilterRelation());
             Assert.Equal("Filter: off", Indicator().Text);
         }
