@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using torneTec.EIF;
 using torneTec.EIF.GUI.Library;
@@ -21,16 +22,71 @@ namespace Tests
 
         public Host() : this(new HostTool(), null) { }
 
-        /// <summary>With another host tool or other filters than the example's own.</summary>
-        internal Host(HostTool tool, Dictionary<object, object> filters)
+        /// <summary>With another host tool, other filters than the example's own or a command line.</summary>
+        internal Host(HostTool tool, Dictionary<object, object> filters, params string[] args)
         {
             Tool = tool;
-            Gui = ExampleHost.Program.Start(Form, Tool, new string[0], filters);
+            Gui = ExampleHost.Program.Start(Form, Tool, args, filters);
+            Form.Show(); // as Application.Run shows it
         }
 
         public void Dispose()
         {
+            // The library's pending menu update would otherwise tick on this disposed window in a later dialog's loop.
+            ((Timer)typeof(GuiConfiguration).GetField("t_menuUpdate", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Gui)).Stop();
             Form.Dispose();
+        }
+    }
+
+    /// <summary>Answers the modal dialogs a click opens, as a user would.</summary>
+    public static class Dialog
+    {
+        /// <summary>
+        /// Runs click while a timer (it ticks in the dialog's message loop) hands the first modal form opened in
+        /// the meantime to answer, which fills its boxes and presses a button; what answer throws is thrown here.
+        /// </summary>
+        public static void Answer(Action click, Action<Form> answer)
+        {
+            Form[] open = Application.OpenForms.Cast<Form>().ToArray();
+            Exception failed = null;
+            using (var timer = new Timer { Interval = 20 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && !open.Contains(f));
+                    if (dialog == null) return;
+                    timer.Stop();
+                    try
+                    {
+                        answer(dialog);
+                    }
+                    catch (Exception x)
+                    {
+                        failed = x;
+                        dialog.Close();
+                    }
+                };
+                timer.Start();
+                click();
+            }
+            if (failed != null) throw failed;
+        }
+
+        /// <summary>Presses the button of the given text (a message box's too).</summary>
+        public static void Answer(Action click, string button)
+        {
+            Answer(click, d => Press(d, button));
+        }
+
+        public static void Press(Form dialog, string button)
+        {
+            Find<Button>(dialog).First(b => b.Text.Replace("&", "") == button).PerformClick();
+        }
+
+        /// <summary>The controls of a type in a dialog, however deep.</summary>
+        public static IEnumerable<T> Find<T>(Control c) where T : Control
+        {
+            return c.Controls.Cast<Control>().SelectMany(x => (x is T ? new[] { (T)x } : new T[0]).Concat(Find<T>(x)));
         }
     }
 
