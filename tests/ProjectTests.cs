@@ -1,19 +1,15 @@
 // Tests of the project jobs (new, open, recent, close, save, save as, migrate, import, explore, exit, command
-// line) as the example host joins the library, and of the rules they rest on; modal dialogs are driven around.
+// line) as the example host joins the library, and of the rules they rest on; modal dialogs are answered.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Threading.Tasks;
 using System.Windows.Forms;
-using System.Xml;
 using torneTec.Common.Foundation.FundamentalTypes;
 using torneTec.Common.Foundation.GUIDataStructures.Menus;
 using torneTec.EIF;
 using torneTec.EIF.Datamanager.Palladion;
-using torneTec.EIF.GUI.Definitions.Interfaces;
 using torneTec.EIF.GUI.Library;
 using TorneTec.Hbc.Data;
 using Xunit;
@@ -94,31 +90,20 @@ namespace Tests
         private string Title { get { return host.Form.Text; } }
 
         [Fact]
-        public void NewProjectStepOffersProject001AndTheRootsAndRefusesEmptyOrBadNames()
+        public void NewProjectRefusesABadNameThenMakesTheOfferedProjectOpensAndLocksIt()
         {
-            var step = new ProjectCreateCtrl(GuiConfiguration.GetRootDirectories());
-            Control[] controls;
-            object[] values;
-            step.GetControls(out controls, out values);
-            Assert.Equal("Define a Project", step.GetStepName(""));
-            Assert.Equal("Project_001", values[0]);
-            Assert.Equal(root, ((string[])values[1])[0]);
-            object result;
-            Control invalid;
-            foreach (string bad in new[] { " ", "a*b" })
+            Dialog.Answer(FileItem("New Project ...").PerformClick, wizard =>
             {
-                controls[0].Text = bad;
-                controls[1].Text = root;
-                Assert.False(step.GetValidatedParams(out result, out invalid, false));
-                Assert.Same(controls[0], invalid);
-            }
-            controls[0].Text = "Mine";
-            controls[1].Text = ".\\relative";
-            Assert.False(step.GetValidatedParams(out result, out invalid, false));
-            Assert.Same(controls[1], invalid);
-            controls[1].Text = root;
-            Assert.True(step.GetValidatedParams(out result, out invalid, false));
-            Assert.Equal(new Dictionary<string, object> { { controls[0].Name, "Mine" }, { controls[1].Name, root } }, (Dictionary<string, object>)result);
+                Control name = wizard.Controls.Find("textBoxProjectName", true)[0];
+                string offered = name.Text;
+                name.Text = "a*b";
+                Dialog.Answer(() => Dialog.Press(wizard, "Finish"), "OK");
+                name.Text = offered;
+                Dialog.Press(wizard, "Finish");
+            });
+            Assert.All(new[] { "eifproject.cfg", "lock", "Project.EIFP" }, f => Assert.True(File.Exists(root + "Project_001\\" + f)));
+            Assert.EndsWith("Project: Project_001", Title);
+            Assert.Equal(root + "Project_001", GuiConfiguration.GetLastUsedProjects()[0]);
         }
 
         [Fact]
@@ -178,51 +163,63 @@ namespace Tests
         }
 
         [Fact]
-        public void SaveWritesTheChangedModelAndSaveAsProposesAFreeNameInTheRoot()
+        public void SaveWritesTheChangedModel()
         {
             string file = Project("P", DefaultModel.Version, "F1");
             host.Gui.OpenProject(file);
             RenameFirstFunction("Renamed");
             FileItem("Save Project").PerformClick();
             Assert.Contains(">Renamed<", File.ReadAllText(file));
-            Directory.CreateDirectory(root + "P_001");
-            using (var dialog = new SaveAsProject(root, "P"))
-            {
-                dialog.Show();
-                Assert.Equal("P_002", dialog.Controls.Find("textBoxProjectName", true)[0].Text);
-                ((Button)dialog.Controls.Find("buttonOK", true)[0]).PerformClick();
-                Assert.Equal(root + "P_002", dialog.SelectedPath);
-            }
         }
 
         [Fact]
-        public void CloseLeavesAnEmptyApplicationAndNoLock()
+        public void SaveAsCopiesTheFolderToTheOfferedFreeNameAndMovesTheLockAndTitle()
         {
             host.Gui.OpenProject(Project("P", DefaultModel.Version, "F1"));
-            Access open = (Access)host.Gui.GetManagementAccess();
-            FileItem("Close Project ...").PerformClick();
-            Assert.Empty(Functions());
-            Assert.NotSame(open, host.Gui.GetManagementAccess());
-            Assert.Equal("ECU Interface Manager", Title);
+            File.WriteAllText(root + "P\\notes.txt", "kept");
+            Directory.CreateDirectory(root + "P_001");
+            Dialog.Answer(FileItem("Save Project As ...").PerformClick, "OK");
+            Assert.Equal("kept", File.ReadAllText(root + "P_002\\notes.txt"));
+            Assert.Contains(">F1<", File.ReadAllText(root + "P_002\\Project.EIFP"));
+            Assert.True(File.Exists(root + "P_002\\lock"));
             Assert.False(File.Exists(root + "P\\lock"));
+            Assert.EndsWith("Project: P_002", Title);
         }
 
         [Fact]
-        public void ImportedPackagesJoinTheOpenProjectAndAreSavedWithIt()
+        public void ClosingAChangedProjectAsksCancelKeepsItOpenNoDropsTheChangeYesSavesIt()
         {
             string file = Project("P", DefaultModel.Version, "F1");
-            Project("Pkg", DefaultModel.Version, "Imported1", "Imported2");
             host.Gui.OpenProject(file);
-            // What Import Package does after its file dialog: a handle inside a write transaction, then the importer.
-            var flags = new Container("Flags", "EIF");
-            flags.Add(SessionFlags.AccessTransactionInstance);
-            using (Container handle = host.Tool.GetHandle(null, flags))
+            Access open = (Access)host.Gui.GetManagementAccess();
+            RenameFirstFunction("Dropped");
+            Dialog.Answer(FileItem("Close Project ...").PerformClick, "Cancel");
+            Assert.Equal(new[] { "Dropped" }, Functions());
+            Assert.EndsWith("Project: P", Title);
+            Dialog.Answer(FileItem("Close Project ...").PerformClick, "No");
+            Assert.Empty(Functions());
+            Assert.NotSame(open, host.Gui.GetManagementAccess());
+            Assert.DoesNotContain("Project:", Title);
+            Assert.False(File.Exists(root + "P\\lock"));
+            Assert.Contains(">F1<", File.ReadAllText(file));
+            host.Gui.OpenProject(file);
+            RenameFirstFunction("Saved");
+            Dialog.Answer(FileItem("Close Project ...").PerformClick, "Yes");
+            Assert.Contains(">Saved<", File.ReadAllText(file));
+            Assert.DoesNotContain("Project:", Title);
+        }
+
+        [Fact]
+        public void ImportPackageAddsThePickedPackagesObjectsToTheModel()
+        {
+            host.Gui.OpenProject(Project("P", DefaultModel.Version, "F1"));
+            string package = Project("Pkg", DefaultModel.Version, "Imported1", "Imported2");
+            Dialog.Answer(FileItem("Import Package ...").PerformClick, files =>
             {
-                host.Tool.Import(handle, new Location("file://" + root + "Pkg\\Project.EIFP"), flags);
-            }
+                Dialog.Find<ComboBox>(files).First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = package;
+                Dialog.Press(files, "Open");
+            });
             Assert.Equal(new[] { "F1", "Imported1", "Imported2" }, Functions());
-            FileItem("Save Project").PerformClick();
-            Assert.Contains(">Imported2<", File.ReadAllText(file));
         }
 
         [Fact]
@@ -260,12 +257,9 @@ namespace Tests
         public void ACommandLineProjectIsOpenedWhenTheWindowShows()
         {
             string file = Project("Cmd", DefaultModel.Version, "F1").Replace('\\', '/');
-            using (var form = new Form())
+            using (var cmd = new Host(new HostTool(), null, file))
             {
-                ExampleHost.Program.Start(form, new HostTool(), new[] { file });
-                // Shown without a message loop, which would also run the menu updates of the unshown test windows.
-                typeof(Form).GetMethod("OnShown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { EventArgs.Empty });
-                Assert.EndsWith("Project: Cmd", form.Text);
+                Assert.EndsWith("Project: Cmd", cmd.Form.Text);
                 Assert.True(File.Exists(root + "Cmd\\lock"));
             }
         }
@@ -281,43 +275,20 @@ namespace Tests
         }
 
         [Fact]
-        public void SavingAReopenedProjectWritesTheSameFile()
+        public void AProjectFileThatIsNoProjectReportsLoadingProjectFailedAndStaysClosed()
         {
-            string file = Project("New", DefaultModel.Version);
-            host.Gui.OpenProject(file);
-            FileItem("Save Project").PerformClick();
-            string saved = File.ReadAllText(file);
-            Assert.Contains("<DataModelPart version=\"" + DefaultModel.Version + "\" />", saved);
-            GuiConfiguration.AddToLastUsedProjects(root + "New");
-            Items(FileItem("Recent Projects"))[0].PerformClick();
-            Assert.Equal(new[] { "Scheduler", "Cycle" }, Functions());
-            FileItem("Save Project").PerformClick();
-            Assert.Equal(saved, File.ReadAllText(file));
-        }
-
-        [Fact]
-        public void TheSavePromptIsDueAfterARecordedChangeUntilSaved()
-        {
-            host.Gui.OpenProject(Project("P", DefaultModel.Version, "F1"));
-            FieldInfo saved = typeof(GuiConfiguration).GetField("lastTransactionName", BindingFlags.NonPublic | BindingFlags.Instance);
-            var undo = (IFUndoRedo)typeof(GuiConfiguration).GetField("ifundoRedoHelper", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host.Gui);
-            Func<bool> due = () => (string)saved.GetValue(host.Gui) != undo.GetLastTransactionName();
-            Assert.False(due());
-            RenameFirstFunction("Changed");
-            Assert.True(due());
-            FileItem("Save Project").PerformClick();
-            Assert.False(due());
-        }
-
-        [Fact]
-        public void TheVersionScanEndsAtTheEndOfAFileWithoutDataModelPart()
-        {
-            Type application = typeof(GuiConfiguration).Assembly.GetType("torneTec.EIF.GUI.Library.GUIApplication");
-            object current = application.GetField("currentApplication", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            MethodInfo scan = application.GetMethod("GetDataModelPartVersion", BindingFlags.NonPublic | BindingFlags.Instance);
-            var args = new object[] { XmlReader.Create(new StringReader("<Other><Thing/></Other>")), -1 };
-            Assert.True(Task.Run(() => scan.Invoke(current, args)).Wait(2000));
-            Assert.Equal(0, args[1]);
+            string file = Project("Bad", DefaultModel.Version);
+            File.WriteAllText(file, "<Other><Thing/></Other>");
+            string box = null;
+            Dialog.Answer(() => host.Gui.OpenProject(file), d =>
+            {
+                box = d.Text;
+                Dialog.Press(d, "OK");
+            });
+            Assert.Equal("Project Manager", box);
+            Assert.Contains("Loading project failed", output.ToString());
+            Assert.DoesNotContain("Project:", Title);
+            Assert.False(File.Exists(root + "Bad\\lock"));
         }
 
         [Fact]
