@@ -12,7 +12,6 @@ using torneTec.EIF;
 using torneTec.EIF.Datamanager.Palladion;
 using torneTec.EIF.Dataobject.Definitions.SWModule;
 using torneTec.EIF.GUI.Definitions;
-using torneTec.EIF.GUI.Definitions.Interfaces;
 using torneTec.EIF.GUI.Library;
 using TorneTec.Hbc.Data;
 using TorneTec.Hbc.Data.Kernel;
@@ -254,57 +253,55 @@ namespace Tests
             }
         }
 
-        /// <summary>The example's host tool whose debug-flags dialog gives a set answer instead of opening.</summary>
-        private class DebugFlagsAnswer : HostTool, IFMainGUI
-        {
-            public List<string> Shown, Answer;
-
-            bool IFMainGUI.OpenSetDebugFlagsDlg(List<string> current, out List<string> newFlags)
-            {
-                Shown = current;
-                newFlags = Answer;
-                return Answer != null;
-            }
-        }
-
         [Fact]
-        public void SetDebugFlagsShowsTheCurrentFlagsAndSetsTheChosenOnesUnlessCancelled()
-        {
-            var tool = new DebugFlagsAnswer { Answer = new List<string> { "GUI.Library.Import", "Other" } };
-            Start(tool);
-            tool.SetDebugFlags(new List<string> { "Old" });
-            Item("Help", "Set Debug Flags").PerformClick();
-            Assert.Equal(new[] { "Old" }, tool.Shown);
-            Assert.Equal(tool.Answer, tool.GetDebugFlags());
-            tool.Answer = null;
-            Item("Help", "Set Debug Flags").PerformClick();
-            Assert.Equal(new[] { "GUI.Library.Import", "Other" }, tool.GetDebugFlags());
-        }
-
-        [Fact]
-        public void DisclaimerSettingSharesTheLibrarysSettingsFileAndNamesTheMenuItem()
+        public void SetDebugFlagsShowsTheCurrentFlagsAndSetsTheTypedOnesUnlessCancelled()
         {
             Start();
-            bool shown = EIFMGR.DisclaimerDialog.GetShowDisclaimer();
-            try
+            host.Tool.SetDebugFlags(new List<string> { "Old" });
+            string shown = null;
+            foreach (string button in new[] { "OK", "Cancel" })
             {
-                GuiConfiguration.SaveRootDirectories(new List<string> { dir }, dir);
-                EIFMGR.DisclaimerDialog.ChangeSettingsFile(false);
-                Assert.Equal("Enable Show Disclaimer Dialog", Item("Help", "Enable Show").Text);
-                GuiConfiguration.SaveRootDirectories(new List<string> { dir }, dir);
-                // The settings file the library wrote the root directories to holds the setting too.
-                string local = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+                Dialog.Answer(Item("Help", "Set Debug Flags").PerformClick, d =>
+                {
+                    TextBox box = Dialog.Find<TextBox>(d).Single();
+                    shown = shown ?? box.Text;
+                    box.Text = button == "OK" ? "GUI.Library.Import, Other" : "Dropped";
+                    Dialog.Press(d, button);
+                });
+            }
+            Assert.Equal("Old", shown);
+            Assert.Equal(new[] { "GUI.Library.Import", "Other" }, host.Tool.GetDebugFlags());
+        }
+
+        [Fact]
+        public void DisclaimerItemFlipsTheSettingInTheLibrarysSettingsFileAndItsText()
+        {
+            Start();
+            GuiConfiguration.SaveRootDirectories(new List<string> { dir }, dir);
+            string local = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            string file = Directory.GetFiles(local, "ECUIFManagerSettings.xml", SearchOption.AllDirectories)
+                .Single(f => File.ReadAllText(f).Contains(">" + GuiConfiguration.FixPath(dir) + "<"));
+            foreach (string now in new[] { "Disable", "Enable" })
+            {
+                Dialog.Answer(Item("Help", now + " Show Disclaimer Dialog").PerformClick, "OK");
                 var settings = new XmlDocument();
-                settings.Load(Directory.GetFiles(local, "ECUIFManagerSettings.xml", SearchOption.AllDirectories)
-                    .Single(f => File.ReadAllText(f).Contains(">" + GuiConfiguration.FixPath(dir) + "<")));
-                Assert.Equal("False", settings.SelectSingleNode("/torneTec/General/ShowDisclaimer").InnerText);
-                EIFMGR.DisclaimerDialog.ChangeSettingsFile(true);
-                Assert.Equal("Disable Show Disclaimer Dialog", Item("Help", "Disable Show").Text);
+                settings.Load(file);
+                Assert.Equal((now == "Enable").ToString(), settings.SelectSingleNode("/torneTec/General/ShowDisclaimer").InnerText);
             }
-            finally
+            Assert.NotNull(Item("Help", "Disable Show Disclaimer Dialog"));
+        }
+
+        [Fact]
+        public void AboutOpensTheHostsAboutBox()
+        {
+            Start();
+            string title = null;
+            Dialog.Answer(Item("Help", "About").PerformClick, d =>
             {
-                EIFMGR.DisclaimerDialog.ChangeSettingsFile(shown);
-            }
+                title = d.Text;
+                Dialog.Press(d, "OK");
+            });
+            Assert.StartsWith("About ", title);
         }
     }
 }
