@@ -44,7 +44,6 @@ namespace Tests
         private GuiConfiguration Start(HostTool tool = null, Dictionary<object, object> filters = null)
         {
             host = new Host(tool ?? new HostTool(), filters);
-            host.Form.Show(); // menus open only on a shown window
             return host.Gui;
         }
 
@@ -126,14 +125,21 @@ namespace Tests
         }
 
         [Fact]
-        public void FilterUpdateSwitchesTheIndicatorAndGivesTheOptionPerFlag()
+        public void FilterDialogOkAppliesThePickedOptionToTheIndicatorTheOptionsPerFlagAndTheBrowserCancelChangesNothing()
         {
             var calls = new FilterObj(Occurrence.Flags.FUNCTION_CALL | Occurrence.Flags.STATIC, "Calls", FilterOptions.SHOW, All);
-            var inline = new FilterObj(Occurrence.Flags.INLINE, "Inline", FilterOptions.HIDE, All);
+            var inline = new FilterObj(Occurrence.Flags.INLINE, "Inline", FilterOptions.SHOW, FilterOptions.SHOW | FilterOptions.HIDE);
             var external = new FilterObj(Occurrence.Flags.EXTERN, "Extern", FilterOptions.SHOW, All);
             var filters = new Dictionary<object, object> { { 1, calls }, { 2, inline }, { 3, external } };
-            Start(null, filters).SetFilters(filters);
+            Start(null, filters);
             OpenProject();
+            Action<string, string> pickForInline = (option, button) => Dialog.Answer(Item("View", "Filter").PerformClick, d =>
+            {
+                Dialog.Find<DataGridView>(d).Single().Rows[1].Cells[2].Value = option;
+                Dialog.Press(d, button);
+            });
+            pickForInline("Hide", "OK");
+            pickForInline("Show", "Cancel");
             Assert.Equal(new[] { "All Functions", "Scheduler", "Occurrences", "Init", "Cycle", "Cycle", "Occurrences", "CanSend" }, Rows());
             Assert.Equal("Filter: on", Indicator().Text);
             Assert.Equal("Standard Filter: Calls, Extern", Indicator().ToolTipText);
@@ -147,13 +153,10 @@ namespace Tests
             Assert.Equal("Standard Filter: All objects are filtered out!", Indicator().ToolTipText);
             Assert.Equal(FilterOptions.HIDE_WITH_CHILDREN, perFlag[Occurrence.Flags.FUNCTION_CALL]);
 
-            calls.Show = inline.Show = external.Show = FilterOptions.SHOW;
-            host.Gui.SetFilters(filters);
+            calls.Show = external.Show = FilterOptions.SHOW;
+            pickForInline("Show", "OK");
             Assert.Equal("Filter: off", Indicator().Text);
             Assert.Equal("", Indicator().ToolTipText);
-            // The browser judges the filters again when it is filled, e.g. for the project opened anew.
-            Item("File", "Close Project").PerformClick();
-            OpenProject();
             Assert.Contains("ReadInputs", Rows());
         }
 
