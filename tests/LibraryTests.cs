@@ -83,7 +83,7 @@ namespace Tests
             Find<Button>(dialog).First(b => b.Text.Replace("&", "") == button).PerformClick();
         }
 
-        /// <summary>The controls of a type in a dialog, however deep.</summary>
+        /// <summary>The controls of a type in a dialog or window, however deep, each before those it holds.</summary>
         public static IEnumerable<T> Find<T>(Control c) where T : Control
         {
             return c.Controls.Cast<Control>().SelectMany(x => (x is T ? new[] { (T)x } : new T[0]).Concat(Find<T>(x)));

@@ -92,9 +92,7 @@ namespace Tests
         private List<string> Rows()
         {
             var browser = (TreeView)host.Form.Controls.OfType<SplitContainer>().Single().Panel1.Controls[0];
-            Func<TreeNodeCollection, IEnumerable<string>> names = null;
-            names = nodes => nodes.Cast<TreeNode>().SelectMany(n => new[] { Regex.Split(n.Text.Trim(), @"\s{2,}")[0] }.Concat(names(n.Nodes)));
-            return names(browser.Nodes).ToList();
+            return ViewTests.Nodes(browser.Nodes).Select(n => ViewTests.Cells(n)[0]).ToList();
         }
 
         [Fact]

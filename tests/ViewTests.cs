@@ -76,20 +76,17 @@ namespace Tests
             return new[] { f, moving, failing };
         }
 
-        private static T Find<T>(Control c) where T : Control
-        {
-            return c as T ?? c.Controls.Cast<Control>().Select(Find<T>).FirstOrDefault(x => x != null);
-        }
+        private TreeView<IObjectBase> Browser { get { return Dialog.Find<TreeView<IObjectBase>>(host.Form).FirstOrDefault(); } }
+        private PropertyTreeView<QualifiedInstance> Properties { get { return Dialog.Find<PropertyTreeView<QualifiedInstance>>(host.Form).FirstOrDefault(); } }
 
-        private TreeView<IObjectBase> Browser { get { return Find<TreeView<IObjectBase>>(host.Form); } }
-        private PropertyTreeView<QualifiedInstance> Properties { get { return Find<PropertyTreeView<QualifiedInstance>>(host.Form); } }
-
-        private static List<TreeNode> Nodes(TreeNodeCollection c)
+        /// <summary>The rows of a tree, each before its children.</summary>
+        internal static List<TreeNode> Nodes(TreeNodeCollection c)
         {
             return c.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nodes(n.Nodes))).ToList();
         }
 
-        private static string[] Cells(TreeNode n) { return Regex.Split(n.Text.Trim(), @"\s{2,}"); }
+        /// <summary>The column texts of a row.</summary>
+        internal static string[] Cells(TreeNode n) { return Regex.Split(n.Text.Trim(), @"\s{2,}"); }
 
         private TreeNode Row(string name) { return Nodes(Browser.Nodes).First(n => Cells(n)[0] == name); }
 
