@@ -88,11 +88,12 @@ namespace Tests
             return paths;
         }
 
+        private TreeView Browser { get { return (TreeView)host.Form.Controls.OfType<SplitContainer>().Single().Panel1.Controls[0]; } }
+
         /// <summary>The names of the rows the browser holds, in their order.</summary>
         private List<string> Rows()
         {
-            var browser = (TreeView)host.Form.Controls.OfType<SplitContainer>().Single().Panel1.Controls[0];
-            return ViewTests.Nodes(browser.Nodes).Select(n => ViewTests.Cells(n)[0]).ToList();
+            return ViewTests.Nodes(Browser.Nodes).Select(n => ViewTests.Cells(n)[0]).ToList();
         }
 
         [Fact]
@@ -184,6 +185,11 @@ namespace Tests
             Assert.Equal(new[] { "All Functions", "Main", "Cycle.10ms[1]", "Cycle_10ms[1]", "Idle", "ACycle.10ms[1]" }, Rows());
             Assert.Null(gui.GetFilterRelation());
             Assert.Equal("Filter: off", Indicator().Text);
+            gui.SetFilters("10ms", false);
+            Assert.Equal(new[] { "All Functions" }, Rows());
+            gui.SetFilters("idle", false);
+            Assert.Equal(new[] { "All Functions", "Main", "Idle" }, Rows());
+            Assert.True(Browser.Nodes[0].IsExpanded);
         }
 
         [Fact]

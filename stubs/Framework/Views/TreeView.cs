@@ -127,7 +127,8 @@ namespace torneTec.Common.TreeView
             }
             var all = AllNodes().ToList();
             known = new HashSet<T>(all.Select(Item), ElementEqualityComparer);
-            expanded = new HashSet<T>(all.Where(n => n.IsExpanded).Select(Item), ElementEqualityComparer);
+            // a row shown without children keeps its state from the fill before: Mono leaves IsExpanded false for such a top row
+            expanded = new HashSet<T>(all.Where(n => n.IsExpanded || n.Nodes.Count == 0 && expanded != null && expanded.Contains(Item(n))).Select(Item), ElementEqualityComparer);
             cells = new Dictionary<TreeNode, string[]>();
             BeginUpdate();
             try
