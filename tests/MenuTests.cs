@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml;
+using torneTec.Common.TreeView;
 using torneTec.EIF;
 using torneTec.EIF.Datamanager.Palladion;
 using torneTec.EIF.Dataobject.Definitions.SWModule;
@@ -88,7 +89,7 @@ namespace Tests
             return paths;
         }
 
-        private TreeView Browser { get { return (TreeView)host.Form.Controls.OfType<SplitContainer>().Single().Panel1.Controls[0]; } }
+        private TreeView<IObjectBase> Browser { get { return Dialog.Find<TreeView<IObjectBase>>(host.Form).First(); } }
 
         /// <summary>The names of the rows the browser holds, in their order.</summary>
         private List<string> Rows()
