@@ -338,15 +338,9 @@ namespace torneTec.EIF.GUI.Library
 
             try
             {
-                // The target is deleted first because the stream is opened with FileMode.Create.
-                // If the delete throws, the catch below reports it.
-                if (File.Exists(file))
-                {
-                    File.Delete(file);
-                }
-
                 tA = datManagement.TransactionAspect.StartReadTransaction();
-                Location location = new Location("file://" + file);
+                // Written beside the target first, so that a failed save leaves the old file as it was.
+                Location location = new Location("file://" + file + ".tmp");
                 IRelationAccessor relation = datKernel.DataAspect.GetRelationAccessor("EntityTypeEntities");
                 IDataAccessor<string> dataAcc = datKernel.DataAspect.GetDataAccessor<string>("Name", "EntityType");
                 using (ISerializer serializer = Serializer.Create(datKernel, location.OpenCryptStream(FileMode.Create, FileAccess.Write, FileShare.Write)))
@@ -364,6 +358,13 @@ namespace torneTec.EIF.GUI.Library
                         }
                     }
                 }
+                // The target is deleted before the new file takes its name, since Move does not
+                // overwrite. If the delete throws, the catch below reports it.
+                if (File.Exists(file))
+                {
+                    File.Delete(file);
+                }
+                File.Move(file + ".tmp", file);
                 datManagement.TransactionAspect.EndReadTransaction(tA);
                 tA = null;
 

@@ -660,10 +660,13 @@ namespace torneTec.EIF.GUI.Library
             // Close Wait dialog
             IFWait.ReleaseProgressHandle(messageHandle);
 
-            // Records the undo position that is now saved; SaveCurrentProject compares against it
-            // to detect unsaved changes.
-            lastTransactionName = ifundoRedoHelper.GetLastTransactionName();
-            importPerformed = false;
+            // Once saved, records the undo position that is now saved; SaveCurrentProject compares
+            // against it to detect unsaved changes.
+            if (isSaved)
+            {
+                lastTransactionName = ifundoRedoHelper.GetLastTransactionName();
+                importPerformed = false;
+            }
             return isSaved;
         }
 

@@ -170,6 +170,11 @@ namespace Tests
             RenameFirstFunction("Renamed");
             FileItem("Save Project").PerformClick();
             Assert.Contains(">Renamed<", File.ReadAllText(file));
+            RenameFirstFunction("Not\u0001Writable");
+            Dialog.Answer(FileItem("Save Project").PerformClick, "OK");
+            Assert.Contains(">Renamed<", File.ReadAllText(file));
+            Dialog.Answer(FileItem("Close Project ...").PerformClick, "Cancel");
+            Assert.EndsWith("Project: P", Title);
         }
 
         [Fact]
