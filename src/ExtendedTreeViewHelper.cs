@@ -67,7 +67,9 @@ namespace torneTec.EIF.GUI.Library
         public ExtendedTreeViewHelper(object baseObject)
         {
             this.baseObject = baseObject;
-            GUIConfManagerLib = new Dictionary<Control, IGUIConfigurationManager>();
+            // The map is static and shared by all helpers, so the first one creates it.
+            if (GUIConfManagerLib == null)
+                GUIConfManagerLib = new Dictionary<Control, IGUIConfigurationManager>();
         }
 
         /// <summary>

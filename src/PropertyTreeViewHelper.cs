@@ -71,9 +71,9 @@ namespace torneTec.EIF.GUI.Library
         public PropertyTreeViewHelper( object baseObject )
 	    {
             this.baseObject = baseObject;
-            // The map is static but is replaced on every construction, so a new helper drops the
-            // managers of views created by earlier helpers.
-            GUIPropManagerLib = new Dictionary<Control, PropertyManager<QualifiedInstance>>();
+            // The map is static and shared by all helpers, so the first one creates it.
+            if (GUIPropManagerLib == null)
+                GUIPropManagerLib = new Dictionary<Control, PropertyManager<QualifiedInstance>>();
         }
 
         /// <summary>

@@ -204,6 +204,7 @@ namespace Tests
         public void PropertyTreeShowsTheSelectionAndEditsInsideTheColumnTransactionButNotTheAtProperty()
         {
             IObjectBase[] f = AddFunction("Gateway");
+            new PropertyTreeViewHelper(null); // another host's helper leaves the property tree its manager
             Select(f[1]);
             Assert.Equal(new[] { "Name: Move", "Flags: 2", "IsDisabled: False", "IsValid: True",
                                  "@EntityTypeName: " + DefaultModel.OccurrenceType }, Properties.Nodes.Cast<TreeNode>().Select(n => n.Text));
@@ -226,6 +227,7 @@ namespace Tests
         {
             AddFunction("Gateway");
             PropertyTreeView<QualifiedInstance> old = Properties;
+            new ExtendedTreeViewHelper(null); // another host's helper leaves the browser its manager
             model = NewApplication();
             Assert.Empty(Browser.Nodes);
             Assert.NotSame(old, Properties);
