@@ -496,6 +496,7 @@ namespace torneTec.EIF.GUI.Library
             // Throws if this tree view is already registered, since Dictionary.Add rejects
             // duplicate keys.
             GUIConfManagerLib.Add(tV, guiConfiguration.CreateGUIConfigurationManager(guiConfigXMLs, out sI));
+            tV.Disposed += (e, k) => { GUIConfManagerLib.Remove(tV); };
             AdditionalControlData.AddMethod(tV, "Reset", del);
             guiConfiguration.WindowManager.AssociateData(tV, "CurrentAccessInstance");
             tV.SetForestTransactionFunctor(GetTreeViewForestTransaction);

@@ -190,6 +190,7 @@ namespace torneTec.EIF.GUI.Library
             parent.Controls.Add(tV);
             // Add throws if the same control is already registered.
             GUIPropManagerLib.Add(tV, CreatePropertyManager(guiConfigXMLs));
+            tV.Disposed += (e, k) => { GUIPropManagerLib.Remove(tV); };
 
             // visualization settings property
             IProperty<string, object> settingsVisProperty = InitializeAdditionalDataForPropertyView(tV);
