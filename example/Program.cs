@@ -110,19 +110,7 @@ namespace ExampleHost
                 filterLabel.ToolTipText = text;
             };
             tool.FilterCleared += () => search.Text = "";
-            search.TextChanged += (s, e) =>
-            {
-                try
-                {
-                    gui.SetFilters(search.Text, false);
-                }
-                catch (ArgumentException ex)
-                {
-                    // Regex characters other than * . [ ] reach the regex as they are, e.g. an unclosed "(".
-                    Console.WriteLine("[SEARCH] '{0}': {1}", search.Text, ex.Message);
-                    gui.SetFilters("", false); // the browser's next fill asks for the relation of a valid pattern
-                }
-            };
+            search.TextChanged += (s, e) => gui.SetFilters(search.Text, false);
             form.FormClosing += (s, e) => e.Cancel = !gui.ApplicationExit();
 
             // An empty application is current from the start, so the views are configured through their Reset.

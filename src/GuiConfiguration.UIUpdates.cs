@@ -165,13 +165,11 @@ namespace torneTec.EIF.GUI.Library
 
             // Set compiled to true, because we cache this regex. In this case we pay the higher cost of compilation
             // for one time only and use the faster execution for all usages of the regex.
-            string p1 = filterBufferForRelations.Replace(".", "\\.");
+            string p1 = System.Text.RegularExpressions.Regex.Escape(filterBufferForRelations);
             // Turns a wildcard pattern into an anchored regex: "a*.b" becomes "^a.*\.b". Only the
-            // start is anchored, so this is a prefix match; other regex characters are passed
-            // through unchanged.
-            p1 = p1.Replace("*", ".*");
-            p1 = p1.Replace("[", "\\[");
-            p1 = "^" + p1.Replace("]", "\\]");
+            // start is anchored, so this is a prefix match; every other character matches itself.
+            p1 = p1.Replace("\\*", ".*");
+            p1 = "^" + p1;
 
             if (filterBufferForRelationsCaseSensitive)
             {

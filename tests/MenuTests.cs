@@ -177,20 +177,23 @@ namespace Tests
             add("Cycle_10ms[1]", main);
             add("ACycle.10ms[1]", null);
             add("Idle", main);
+            add("Idle(2)", main);
 
             gui.SetFilters("cycle.10*[1]", false);
             Assert.Equal(new[] { "Main", "Main/Cycle.10ms[1]" }, Found());
             Assert.Equal(new[] { "All Functions", "Main", "Cycle.10ms[1]" }, Rows());
             Assert.Equal("Filter: on", Indicator().Text);
             gui.SetFilters("", false);
-            Assert.Equal(new[] { "All Functions", "Main", "Cycle.10ms[1]", "Cycle_10ms[1]", "Idle", "ACycle.10ms[1]" }, Rows());
+            Assert.Equal(new[] { "All Functions", "Main", "Cycle.10ms[1]", "Cycle_10ms[1]", "Idle", "Idle(2)", "ACycle.10ms[1]" }, Rows());
             Assert.Null(gui.GetFilterRelation());
             Assert.Equal("Filter: off", Indicator().Text);
             gui.SetFilters("10ms", false);
             Assert.Equal(new[] { "All Functions" }, Rows());
             gui.SetFilters("idle", false);
-            Assert.Equal(new[] { "All Functions", "Main", "Idle" }, Rows());
+            Assert.Equal(new[] { "All Functions", "Main", "Idle", "Idle(2)" }, Rows());
             Assert.True(Browser.Nodes[0].IsExpanded);
+            gui.SetFilters("idle(", false);
+            Assert.Equal(new[] { "All Functions", "Main", "Idle(2)" }, Rows());
         }
 
         [Fact]
@@ -201,7 +204,7 @@ namespace Tests
             var relations = (IDictionary)Field("regexRelCache");
             gui.SetFilters("a.b*[1]", false);
             Regex first = regexes["a.b*[1]"];
-            Assert.Equal("^a\\.b.*\\[1\\]", first.ToString());
+            Assert.Equal("^a\\.b.*\\[1]", first.ToString());
             Assert.Equal(RegexOptions.IgnoreCase, first.Options & RegexOptions.IgnoreCase);
             object relation = gui.GetFilterRelation();
             gui.SetFilters("x", false);
