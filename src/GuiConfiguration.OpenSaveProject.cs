@@ -143,7 +143,7 @@ namespace torneTec.EIF.GUI.Library
             {
                 newDir = "\\\\" + newDir;
             }
-            else if (dir.Trim().StartsWith("/"))
+            else if (dir.Trim().StartsWith("/") && Path.DirectorySeparatorChar == '/')
             {
                 // An absolute Unix path keeps its leading slash.
                 newDir = "/" + newDir;
@@ -165,7 +165,7 @@ namespace torneTec.EIF.GUI.Library
             rootFolderAbs = "";
             // GetFullPath would resolve relative or rooted-without-drive paths against the current
             // directory, so such paths are rejected here.
-            if (p.StartsWith(".") || (p.StartsWith("\\") && !p.StartsWith("\\\\")))
+            if (p.StartsWith(".") || (p.StartsWith("\\") && !p.StartsWith("\\\\")) || !Path.IsPathRooted(p))
             {
                 error = "The path '" + rootFolder + "' is not a valid absolute directory path. Relative path is not allowed.";
                 return false;

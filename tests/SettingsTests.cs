@@ -42,6 +42,7 @@ namespace Tests
             string error, abs;
             Assert.False(GuiConfiguration.ValidatePath(".\\projects", out error, out abs));
             Assert.Contains("Relative path is not allowed", error);
+            Assert.False(GuiConfiguration.ValidatePath("Icons", out error, out abs)); // a folder of the working directory
             Assert.False(GuiConfiguration.ValidatePath(Path.Combine(dir, "missing"), out error, out abs));
             Assert.NotEqual("", error);
             Assert.True(GuiConfiguration.ValidatePath(dir, out error, out abs));
