@@ -53,6 +53,8 @@ namespace torneTec.EIF.GUI.Library
         public ProjectCreateCtrl(object baseObject)
         {
             this.baseObject = baseObject;
+            // The stored root directories, as the wizard hands them to the other constructor.
+            this.projectsPaths = GuiConfiguration.GetRootDirectories();
             InitializeComponent();
             buttonManageRootFolders.Image = Properties.Resources.ManageRootFolders.ToBitmap();
             this.Visible = false;

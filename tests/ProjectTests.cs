@@ -92,6 +92,10 @@ namespace Tests
         [Fact]
         public void NewProjectRefusesABadNameThenMakesTheOfferedProjectOpensAndLocksIt()
         {
+            Control[] controls;
+            object[] values;
+            new ProjectCreateCtrl((object)null).GetControls(out controls, out values); // as a host makes it
+            Assert.Equal("Project_001", values[0]);
             Dialog.Answer(FileItem("New Project ...").PerformClick, wizard =>
             {
                 Control name = wizard.Controls.Find("textBoxProjectName", true)[0];
