@@ -58,7 +58,7 @@ namespace torneTec.EIF.GUI.Library
             if (this.FindItem(rootFolder) < 0)
                comboBoxRootFolders.SelectedIndex = 0;
             else
-                comboBoxRootFolders.SelectedItem = rootFolder;
+                comboBoxRootFolders.SelectedIndex = this.FindItem(rootFolder);
             this.labelProjectName.Text = "Enter a new name for " + currentProjectName;
             this.textBoxProjectName.Text = this.GetDefaultProjectName(this.comboBoxRootFolders.Text, "");
             this.textBoxProjectName.Focus();

@@ -184,6 +184,11 @@ namespace Tests
         [Fact]
         public void SaveAsCopiesTheFolderToTheOfferedFreeNameAndMovesTheLockAndTitle()
         {
+            string second = GuiConfiguration.GetRootDirectories()[1];
+            using (var dialog = new SaveAsProject(second.ToUpper(), "P")) // roots match without regard to case
+            {
+                Assert.Equal(second, dialog.Controls.Find("comboBoxRootFolders", true)[0].Text);
+            }
             host.Gui.OpenProject(Project("P", DefaultModel.Version, "F1"));
             File.WriteAllText(root + "P\\notes.txt", "kept");
             Directory.CreateDirectory(root + "P_001");
