@@ -167,6 +167,7 @@ namespace torneTec.EIF.GUI.Library
 
                             XmlReaderSettings xmlReaderSettings = new XmlReaderSettings
                             {
+                                CloseInput = true,
                                 IgnoreComments = true,
                                 IgnoreProcessingInstructions = true,
                                 IgnoreWhitespace = true
