@@ -277,6 +277,7 @@ namespace torneTec.EIF.GUI.Library
             {
                 this.textBoxProjectName.Text = frm.selectedProject;
             }
+            frm.Dispose();
         }
 
         private int FindItem(string path)
@@ -340,7 +341,7 @@ namespace torneTec.EIF.GUI.Library
                 {
                     // An invalid path already in the list is dropped and the list is saved again,
                     // so it is not offered next time.
-                    comboBoxRootFolders.Items.Remove(newRoot);
+                    comboBoxRootFolders.Items.RemoveAt(index);
                     GuiConfiguration.SaveRootDirectories(comboBoxRootFolders.Items.Cast<string>().ToList(), oldSelectedRoot);
                 }
                 // The combo box text is reverted to the last accepted root.
@@ -411,6 +412,7 @@ namespace torneTec.EIF.GUI.Library
                 this.comboBoxRootFolders.SelectedIndex = index;
                 this.comboBoxRootFolders.Text = fixedPath;
             }
+            dlg.Dispose();
         }
 
         private void textBoxProjectName_Enter(object sender, EventArgs e)

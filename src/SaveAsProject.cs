@@ -173,6 +173,7 @@ namespace torneTec.EIF.GUI.Library
                 comboBoxRootFolders.SelectedIndex = index;
                 comboBoxRootFolders.Text = pathFolder;
             }
+            folderBrowserDlg.Dispose();
         }
 
         private void textBoxProjectName_Enter(object sender, EventArgs e)
