@@ -291,6 +291,11 @@ namespace torneTec.EIF.GUI.Library
                     // draw the whole image on this bitmap scaled to its size (--> will automatically resize the image)
                     gra.DrawImage(filterIcon, 0, 0, rawWidth, rawSize);
                 }
+                // Only a strip built above is this method's own; a single icon stays the library's.
+                if (filterImages.Count > 1)
+                {
+                    filterIcon.Dispose();
+                }
             }
             return displayIcon;
         }
