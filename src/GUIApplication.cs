@@ -28,7 +28,7 @@ namespace torneTec.EIF.GUI.Library
 
         public int GetHashCode(string path)
         {
-            return path.GetHashCode();
+            return GuiConfiguration.FixPath(path).ToLower().GetHashCode();
         }
         #endregion
     }
