@@ -296,7 +296,7 @@ namespace torneTec.EIF.GUI.Library
                                                 etName = datEntityTypeName.GetValue(group);
                                                 access.TransactionAspect.EndReadTransaction(tra);
                                                 return
-                                                    guiConfiguration.GetIconFromDictionary("group_" + etName.ToLower(),
+                                                    guiConfiguration.GetIconFromDictionary("group_" + etName?.ToLower(),
                                                         flags, statusValueOfFirstChild);
                                             }
                                         }
