@@ -1,4 +1,4 @@
-// Designer part of the library's Open Project dialog (missing from the first commit).
+// Designer part of the library's Open Project dialog.
 namespace torneTec.EIF.GUI.Library
 {
     partial class SelectProject

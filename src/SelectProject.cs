@@ -1,4 +1,4 @@
-// The library's Open Project dialog (missing from the first commit), written from its callers.
+// The library's Open Project dialog.
 using System;
 using System.IO;
 using System.Linq;
