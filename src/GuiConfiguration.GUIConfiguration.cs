@@ -88,7 +88,7 @@ namespace torneTec.EIF.GUI.Library
                             string objectType = "";
                             string iconOrDefaultLocation = "";
                             List<uint> flags = new List<uint>();
-                            List<string> locations2 = new List<string>();
+                            List<string> iconLocations = new List<string>();
 
                             foreach (XmlNode childNode in typeNode.ChildNodes)
                             {
@@ -149,7 +149,7 @@ namespace torneTec.EIF.GUI.Library
                                                         }
                                                     case "IconsLocation":
                                                         Location iconLocation = new Location(flagsNode.InnerText);
-                                                        locations2.Add(iconLocation.GetFilePathAndName());
+                                                        iconLocations.Add(iconLocation.GetFilePathAndName());
                                                         break;
                                                     default:
                                                         // In a switch inside foreach, continue moves on to
@@ -164,7 +164,7 @@ namespace torneTec.EIF.GUI.Library
                                         }
                                         break;
                                     case "DefaultIconsLocation":
-                                        if (locations2.Count > 0)
+                                        if (iconLocations.Count > 0)
                                         {
                                             useDefault = true;
                                             break;
@@ -197,9 +197,9 @@ namespace torneTec.EIF.GUI.Library
                                 {
                                     // The i-th IconsLocation is paired with the i-th flag value;
                                     // if there are fewer flags than locations, GetRange throws.
-                                    for (int i = 0; i < locations2.Count; i++)
+                                    for (int i = 0; i < iconLocations.Count; i++)
                                     {
-                                        string location = locations2.GetRange(i, 1).FirstOrDefault<string>();
+                                        string location = iconLocations.GetRange(i, 1).FirstOrDefault<string>();
                                         uint flag = flags.GetRange(i, 1).FirstOrDefault();
                                         bool added = AddToLibrary(objectType, flag, location);
                                         if (!added)
@@ -279,14 +279,14 @@ namespace torneTec.EIF.GUI.Library
         /// </summary>
         private bool AddToLibrary(string objectType, uint flags, string location)
         {
-            Dictionary<uint, System.Drawing.Bitmap> Dict = new Dictionary<uint, System.Drawing.Bitmap>();
+            Dictionary<uint, System.Drawing.Bitmap> iconsByStatus = new Dictionary<uint, System.Drawing.Bitmap>();
             torneTec.EIF.Tools.IconInfo iconsOfType = new torneTec.EIF.Tools.IconInfo(location);
             List<System.Drawing.Icon> iconsOrdered = iconsOfType.Images;
 
             // make all icons bitmaps
             for (uint i = 0; i < iconsOrdered.Count; i++)
             {
-                Dict.Add(i, (iconsOrdered.GetRange((int)i, 1).FirstOrDefault<System.Drawing.Icon>()).ToBitmap());
+                iconsByStatus.Add(i, (iconsOrdered.GetRange((int)i, 1).FirstOrDefault<System.Drawing.Icon>()).ToBitmap());
             }
 
             if (objectType != "")
@@ -295,12 +295,12 @@ namespace torneTec.EIF.GUI.Library
                 if (iconsLibrary.TryGetValue(objectType, out iconsOfTypeDict))
                 {
 
-                    iconsOfTypeDict.Add(flags, Dict);
+                    iconsOfTypeDict.Add(flags, iconsByStatus);
                 }
                 else
                 {
                     Dictionary<uint, Dictionary<uint, System.Drawing.Bitmap>> newIconsOfTypeDict = new Dictionary<uint, Dictionary<uint, System.Drawing.Bitmap>>();
-                    newIconsOfTypeDict.Add(flags, Dict);
+                    newIconsOfTypeDict.Add(flags, iconsByStatus);
                     iconsLibrary.Add(objectType, newIconsOfTypeDict);
                 }
                 return true;
@@ -386,7 +386,7 @@ namespace torneTec.EIF.GUI.Library
         /// Resets every control bound to "CurrentAccessInstance" so that it rebuilds for the new
         /// application.
         /// </summary>
-        private void CurrenApplicationChangedEventHandler(object sender, CurrentApplicationChangedEventArgs args)
+        private void CurrentApplicationChangedEventHandler(object sender, CurrentApplicationChangedEventArgs args)
         {
             System.Collections.Generic.IEnumerable<System.Windows.Forms.Control> cs = WindowManager.GetControlsByAssociatedData("CurrentAccessInstance");
             foreach (var c in cs)
@@ -395,7 +395,7 @@ namespace torneTec.EIF.GUI.Library
             }            
         }
 
-        private void CurrentAccessInstanceProperty_Changed(object t1, torneTec.Common.Foundation.BasicDataStructureInterfaces.PropertyChangedEventArgs<TorneTec.Hbc.Data.Access, bool> t2)
+        private void CurrentAccessInstanceProperty_Changed(object sender, torneTec.Common.Foundation.BasicDataStructureInterfaces.PropertyChangedEventArgs<TorneTec.Hbc.Data.Access, bool> e)
         {
             Access access = ProgramState.CurrentAccessInstance;
             // Returns when the access did not change, so the event is never raised twice for the
@@ -450,13 +450,13 @@ namespace torneTec.EIF.GUI.Library
             object[] GUIArgs = new object[3] { dataKernel, dataManagement, this };
             // The write transaction is opened first so that the GUIApplication is created in it
             // rather than in a setting transaction.
-            var ancilliaryTransaction = dataManagement.TransactionAspect.StartWriteTransaction(true,true); //otherwise guiapplication is created in Setting transaction
+            var ancillaryTransaction = dataManagement.TransactionAspect.StartWriteTransaction(true,true); //otherwise guiapplication is created in Setting transaction
 
 
             // manifests in setting the current application and thus loading the library to the management
             Access retval = Access.Create(GUIArgs);
             
-            dataManagement.TransactionAspect.EndWriteTransaction(ancilliaryTransaction);
+            dataManagement.TransactionAspect.EndWriteTransaction(ancillaryTransaction);
             AddApplication(retval);
             if (activate)
             {
@@ -496,13 +496,11 @@ namespace torneTec.EIF.GUI.Library
 
         private void SetApplication(Access applAccess)
         {
-            IProgramState ps = ProgramState;
-                        // Setting the current access needs a write transaction on the program
-                        // state.
-                        using (new WriteTransactionScope(ps))
-                        {
-                            ProgramState.CurrentAccessInstance = applAccess;
-                        }
+            // Setting the current access needs a write transaction on the program state.
+            using (new WriteTransactionScope(ProgramState))
+            {
+                ProgramState.CurrentAccessInstance = applAccess;
+            }
         }
 
         /// <summary>
@@ -597,8 +595,8 @@ namespace torneTec.EIF.GUI.Library
             if (!string.IsNullOrEmpty(CurrentProjectPath))
             {
                 XmlNode projectNode = doc.CreateNode(XmlNodeType.Element, "Project", "");
-                string projectPath2 = FixPath(CurrentProjectPath);
-                projectNode.InnerText = projectPath2;
+                string fixedCurrentPath = FixPath(CurrentProjectPath);
+                projectNode.InnerText = fixedCurrentPath;
                 lastUsedProjectsNode.AppendChild(projectNode);
 
                 // Nine further slots after the current project, so at most 10 entries in total.
@@ -607,11 +605,11 @@ namespace torneTec.EIF.GUI.Library
                 foreach (string projectPath in projPaths)
                 {
                     
-                    string projectPath1 = FixPath(projectPath);
-                    if (projectPath1 != projectPath2)
+                    string fixedPath = FixPath(projectPath);
+                    if (fixedPath != fixedCurrentPath)
                     {
                         projectNode = doc.CreateNode(XmlNodeType.Element, "Project", "");
-                        projectNode.InnerText = projectPath1;
+                        projectNode.InnerText = fixedPath;
                         lastUsedProjectsNode.AppendChild(projectNode);
 
                         noOfFiles -= 1;

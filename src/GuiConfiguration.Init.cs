@@ -191,7 +191,7 @@ namespace torneTec.EIF.GUI.Library
             // Raised whenever the current access instance changes; the handler turns this into
             // CurrentApplicationChanged with old and new values.
             programState.CurrentAccessInstanceProperty.Changed += CurrentAccessInstanceProperty_Changed;
-            CurrentApplicationChanged += CurrenApplicationChangedEventHandler;
+            CurrentApplicationChanged += CurrentApplicationChangedEventHandler;
             AddSimpleInterpreterInitializer(propertyGridHelper.AddStandardSimpleInterpreterCommands);
             // From here on every Access.Create call builds a GUIApplication, which
             // CreateApplication relies on.

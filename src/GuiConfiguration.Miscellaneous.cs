@@ -59,15 +59,15 @@ namespace torneTec.EIF.GUI.Library
 
             // A Unix path has slashes; FixPath gives the backslashes split on below.
             projectPath = FixPath(projectPath).TrimEnd('\\');
-            string resource2 = projectPath.Substring(0, projectPath.LastIndexOf("\\"));
-            int idx = resource2.LastIndexOf("\\") + 1;
+            string projectFolder = projectPath.Substring(0, projectPath.LastIndexOf("\\"));
+            int idx = projectFolder.LastIndexOf("\\") + 1;
 
-            string locPath = resource2.Substring(0, idx);
-            string locFile = resource2.Substring(idx);
+            string rootPath = projectFolder.Substring(0, idx);
+            string projectName = projectFolder.Substring(idx);
 
             int messageHandle = IFWait.GetProgressHandle(moduleStr, 0);
 
-            OpenExistingProject(locPath, locFile, messageHandle);
+            OpenExistingProject(rootPath, projectName, messageHandle);
 
             ifundoRedoHelper.ClearUndo();
             GC.Collect();
@@ -239,16 +239,16 @@ namespace torneTec.EIF.GUI.Library
             Dictionary<string, object> wizardForms = new Dictionary<string, object>();
 
             // Form controls of form
-            ProjectCreateCtrl pCSP = new ProjectCreateCtrl(GetRootDirectories());
-            IFWizChildControls iFPubliCSP = Object.GetInterface<IFWizChildControls>(pCSP);
-            List<string> formNames = new List<string>() { iFPubliCSP.GetStepName("")};
-            List<Swf.Control> formControls = new List<Swf.Control>() { pCSP };
+            ProjectCreateCtrl projectCreateCtrl = new ProjectCreateCtrl(GetRootDirectories());
+            IFWizChildControls iFProjectCreateCtrl = Object.GetInterface<IFWizChildControls>(projectCreateCtrl);
+            List<string> formNames = new List<string>() { iFProjectCreateCtrl.GetStepName("")};
+            List<Swf.Control> formControls = new List<Swf.Control>() { projectCreateCtrl };
 
             // Prepare dictionary for the first step of wizard
             Dictionary<string, object> dictionary = new Dictionary<string, object>();
             Swf.Control[] controls;
             object[] controlValues;
-            iFPubliCSP.GetControls(out controls, out controlValues);
+            iFProjectCreateCtrl.GetControls(out controls, out controlValues);
             for (int i = 0; i < controls.Length; i++)
             {
                 dictionary.Add(controls[i].Name, controlValues[i]);
@@ -312,15 +312,15 @@ namespace torneTec.EIF.GUI.Library
         /// </summary>
         private void PerformClose(int messageHandle)
         {
-            Access CurApp = ProgramState.CurrentAccessInstance;
+            Access currentApp = ProgramState.CurrentAccessInstance;
             if (savedProjectName != "")
             {
                 IFMsg.AddMessage(MessageType.INFORMATION, moduleStr, null, "Closing project '{0}' started ...", savedProjectName);
                 IFWait.AddMessage(messageHandle, 0, moduleStr, "Closing current project ...");
             }
-            if (CurApp != null)
+            if (currentApp != null)
             {
-                RemoveApplication(CurApp); //Dispose Access and then GUIAccess
+                RemoveApplication(currentApp); //Dispose Access and then GUIAccess
             }
 
             // A fresh empty application is always active, even after closing.
@@ -458,23 +458,23 @@ namespace torneTec.EIF.GUI.Library
                 return;
             }
 
-            GeneralMenuItem gMI = sender as GeneralMenuItem;
-            if (gMI.StaticEnv.Contains("RecentProjects"))
+            GeneralMenuItem menuItem = sender as GeneralMenuItem;
+            if (menuItem.StaticEnv.Contains("RecentProjects"))
             {
-                string projectFile = (string)gMI.Tag;
+                string projectFolder = (string)menuItem.Tag;
 
                 // Tag holds the path without a trailing backslash, so the part after the last
                 // backslash is the project name.
-                int idx = projectFile.LastIndexOf("\\") + 1;
+                int idx = projectFolder.LastIndexOf("\\") + 1;
 
-                string locPath = projectFile.Substring(0, idx);
-                string locFile = projectFile.Substring(idx);
+                string rootPath = projectFolder.Substring(0, idx);
+                string projectName = projectFolder.Substring(idx);
 
                 int messageHandle = IFWait.GetProgressHandle(moduleStr, 0);
 
                 PerformClose(messageHandle);
 
-                OpenExistingProject(locPath, locFile, messageHandle);
+                OpenExistingProject(rootPath, projectName, messageHandle);
 
                 ifundoRedoHelper.ClearUndo();
                 GC.Collect();
@@ -484,9 +484,9 @@ namespace torneTec.EIF.GUI.Library
             else
             {
                 // Show open dialog
-                SelectProject spCtrl = new SelectProject(savedProjectPath, true);
+                SelectProject selectProjectDlg = new SelectProject(savedProjectPath, true);
 
-                if (spCtrl.ShowDialog(mainForm) == DialogResult.OK)
+                if (selectProjectDlg.ShowDialog(mainForm) == DialogResult.OK)
                 {
 
 
@@ -494,7 +494,7 @@ namespace torneTec.EIF.GUI.Library
 
                     PerformClose(messageHandle);
 
-                    OpenExistingProject(spCtrl.selectedRoot, spCtrl.selectedProject, messageHandle);
+                    OpenExistingProject(selectProjectDlg.selectedRoot, selectProjectDlg.selectedProject, messageHandle);
 
                     ifundoRedoHelper.ClearUndo();
                     GC.Collect();
@@ -577,11 +577,10 @@ namespace torneTec.EIF.GUI.Library
                             // path text inside the path.
                             Directory.CreateDirectory(dirPath.Replace(oldSavedProjectPath, selectedPath));
                         }
-                        string newPath;
-                        foreach (string newPath2 in Directory.GetFiles(oldSavedProjectPath, "*.*", SearchOption.AllDirectories))
+                        foreach (string filePath in Directory.GetFiles(oldSavedProjectPath, "*.*", SearchOption.AllDirectories))
                         {
-                            newPath = newPath2.Replace(oldSavedProjectPath, selectedPath);
-                            File.Copy(newPath2, newPath, true);
+                            string newPath = filePath.Replace(oldSavedProjectPath, selectedPath);
+                            File.Copy(filePath, newPath, true);
                             File.SetAttributes(newPath, FileAttributes.Normal);
                         }
                     }
@@ -754,13 +753,13 @@ namespace torneTec.EIF.GUI.Library
         /// </summary>
         private bool SaveCurrentProject()
         {
-            string lastTranstactionName = ifundoRedoHelper.GetLastTransactionName();
+            string currentTransactionName = ifundoRedoHelper.GetLastTransactionName();
             if (!String.IsNullOrEmpty(savedProjectName) && Directory.Exists(savedProjectPath+ savedProjectName))
             {
 
                 // @derived_data Attention: Some derived data may also be modified for example if we unite two equal types.
 
-                if (lastTransactionName != lastTranstactionName || importPerformed)
+                if (lastTransactionName != currentTransactionName || importPerformed)
                 {
                     DialogResult result = MessageBox.Show("Do you want to save the changes made to the project '" + savedProjectName + "'?",
                                                           moduleStr, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);

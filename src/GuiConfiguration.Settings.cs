@@ -309,25 +309,25 @@ namespace torneTec.EIF.GUI.Library
                 generalNode.AppendChild(showDisclaimerNode);
             }
 
-            XmlNode rootDirNode2 = doc.CreateNode(XmlNodeType.Element, "RootDirectories", "");
-            rootNode.AppendChild(rootDirNode2);
+            XmlNode rootDirsNode = doc.CreateNode(XmlNodeType.Element, "RootDirectories", "");
+            rootNode.AppendChild(rootDirsNode);
 
             XmlNode directory = doc.CreateNode(XmlNodeType.Element, "Directory", "");
-            string lastUsed2 = FixPath(lastUsed);
-            directory.InnerText = lastUsed2;
-            rootDirNode2.AppendChild(directory);
+            string fixedLastUsed = FixPath(lastUsed);
+            directory.InnerText = fixedLastUsed;
+            rootDirsNode.AppendChild(directory);
             
             int noOfFiles = 10 - 1;
 
             foreach (var root in rootFolders)
             {
                 
-                string root2 = FixPath(root);
-                if (root2 != lastUsed2)
+                string fixedRoot = FixPath(root);
+                if (fixedRoot != fixedLastUsed)
                 {
                     directory = doc.CreateNode(XmlNodeType.Element, "Directory", "");
-                    directory.InnerText = root2;
-                    rootDirNode2.AppendChild(directory);
+                    directory.InnerText = fixedRoot;
+                    rootDirsNode.AppendChild(directory);
                     noOfFiles -= 1;
                 }
                 if (noOfFiles == 0)
@@ -342,7 +342,7 @@ namespace torneTec.EIF.GUI.Library
             {
                 directory = doc.CreateNode(XmlNodeType.Element, "Directory", "");
                 directory.InnerText = defPath;
-                rootDirNode2.AppendChild(directory);
+                rootDirsNode.AppendChild(directory);
             }
 
             if (!Directory.Exists(settingsPath))

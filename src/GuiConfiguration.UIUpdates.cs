@@ -40,12 +40,11 @@ namespace torneTec.EIF.GUI.Library
             object value = null;
             foreach (var key in filterList.Keys)
             {
-                value = null;
                 if (filterList.TryGetValue(key, out value))
                 {
                     // Every value in filterList must be a FilterObj, or this cast throws.
-                    FilterObj fo = (FilterObj)value;
-                    if (fo.Show != FilterOptions.SHOW)
+                    FilterObj filterObj = (FilterObj)value;
+                    if (filterObj.Show != FilterOptions.SHOW)
                     {
                         // Filtering is activated -> change filter icon
                         somethings_filtered = true;
@@ -53,9 +52,9 @@ namespace torneTec.EIF.GUI.Library
                     else
                     {
                         // Append entity type name
-                        filter_text += fo.DisplayName + ", ";
+                        filter_text += filterObj.DisplayName + ", ";
                     }
-                    AddToListForRelations(fo.Name, fo.Show);
+                    AddToListForRelations(filterObj.Name, filterObj.Show);
                 }
             }
 
@@ -116,18 +115,18 @@ namespace torneTec.EIF.GUI.Library
         /// </summary>
         private IRelationAccessor GetFromRegexRelationCache()
         {
-            System.Text.RegularExpressions.Regex r = GetFromRegexCache();
-            if (r == null)
+            System.Text.RegularExpressions.Regex regex = GetFromRegexCache();
+            if (regex == null)
             {
                 return null;
             }
             IRelationAccessor result = null;
-            if (!regexRelCache.TryGetValue(r, out result))
+            if (!regexRelCache.TryGetValue(regex, out result))
             {
                 result = dataManagement.DataAspect.GetRelationAccessor(
                                     "torneTec_EIF_Datahandler_ACM_HasNamedChildren",
-                                    Handle, r);
-                regexRelCache.Add(r, result);
+                                    Handle, regex);
+                regexRelCache.Add(regex, result);
             }
             return result;
         }
@@ -165,20 +164,20 @@ namespace torneTec.EIF.GUI.Library
 
             // Set compiled to true, because we cache this regex. In this case we pay the higher cost of compilation
             // for one time only and use the faster execution for all usages of the regex.
-            string p1 = System.Text.RegularExpressions.Regex.Escape(filterBufferForRelations);
+            string pattern = System.Text.RegularExpressions.Regex.Escape(filterBufferForRelations);
             // Turns a wildcard pattern into an anchored regex: "a*.b" becomes "^a.*\.b". Only the
             // start is anchored, so this is a prefix match; every other character matches itself.
-            p1 = p1.Replace("\\*", ".*");
-            p1 = "^" + p1;
+            pattern = pattern.Replace("\\*", ".*");
+            pattern = "^" + pattern;
 
             if (filterBufferForRelationsCaseSensitive)
             {
-                result = new System.Text.RegularExpressions.Regex(p1, System.Text.RegularExpressions.RegexOptions.Compiled);
+                result = new System.Text.RegularExpressions.Regex(pattern, System.Text.RegularExpressions.RegexOptions.Compiled);
             }
             else
             {
                 // it's much faster to do the regex compare than do this ToLower perform
-                result = new System.Text.RegularExpressions.Regex(p1, System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                result = new System.Text.RegularExpressions.Regex(pattern, System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             }
 
             regexCache.Add(filterBufferForRelations, result);
@@ -204,10 +203,10 @@ namespace torneTec.EIF.GUI.Library
         /// Opening and closing the drop-down right away makes its items functor run again, so the
         /// enabled states are rebuilt.
         /// </summary>
-        private void UpdateMenu(GeneralMenuItem gMI)
+        private void UpdateMenu(GeneralMenuItem menuItem)
         {
-            gMI.ShowDropDown();
-            gMI.HideDropDown();
+            menuItem.ShowDropDown();
+            menuItem.HideDropDown();
         }
 
         public void AddFileMenu(object menu)

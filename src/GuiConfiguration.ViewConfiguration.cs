@@ -192,8 +192,7 @@ namespace torneTec.EIF.GUI.Library
         {
             if (access == null)
             {
-                NoOpRelationAccessor noOpRelationAccessor = new NoOpRelationAccessor();
-                return noOpRelationAccessor;             
+                return new NoOpRelationAccessor();
             }
             return access.DataAspect.GetRelationAccessor1(name, args);
             
@@ -214,9 +213,7 @@ namespace torneTec.EIF.GUI.Library
         {
             if (access == null)
             {
-                NoOpDataAccessor<T> noOpRelationAccessor = new NoOpDataAccessor<T>();
-                return noOpRelationAccessor;
-
+                return new NoOpDataAccessor<T>();
             }
             return access.DataAspect.GetDataAccessor1<T>(name, args);
         }
@@ -434,12 +431,12 @@ namespace torneTec.EIF.GUI.Library
 
         private DocumentedCommand InterpretSelectionSet(SimpleInterpreter sI)
         {
-            DocumentedCommand rmCmd = new DocumentedCommand("Get relevant selection set");
-            rmCmd.AddAttribute<string>("SetType", "Can be either 'ChangeSet' or 'ReadSet' (which is the default)",null);
-            rmCmd.AddRole<Access>("Access", "Access instance to get the set for (by default the current access instance)",null);
-            rmCmd.AddIndex("Selection");
+            DocumentedCommand selectionSetCmd = new DocumentedCommand("Get relevant selection set");
+            selectionSetCmd.AddAttribute<string>("SetType", "Can be either 'ChangeSet' or 'ReadSet' (which is the default)",null);
+            selectionSetCmd.AddRole<Access>("Access", "Access instance to get the set for (by default the current access instance)",null);
+            selectionSetCmd.AddIndex("Selection");
 
-            rmCmd.CommandFunctor = node =>
+            selectionSetCmd.CommandFunctor = node =>
             {
                 Access access = null;
                 foreach (XmlNode childNode in node.ChildNodes)
@@ -474,7 +471,7 @@ namespace torneTec.EIF.GUI.Library
 
             };
 
-            return rmCmd;
+            return selectionSetCmd;
         }
 
 
@@ -681,10 +678,10 @@ namespace torneTec.EIF.GUI.Library
 
         private DocumentedCommand InterpretGetIAppearanceFunctorProperty<T>(SimpleInterpreter sI)
         {
-            DocumentedCommand rmCmd = new DocumentedCommand("Create IProperty calculating IAppearance functor");
-            rmCmd.SetReturn<IProperty<Pair<int,T>, VoidFunctor<IAppearance>>>("IProperty calculating functor to change IAppearance",null);
+            DocumentedCommand appearanceCmd = new DocumentedCommand("Create IProperty calculating IAppearance functor");
+            appearanceCmd.SetReturn<IProperty<Pair<int,T>, VoidFunctor<IAppearance>>>("IProperty calculating functor to change IAppearance",null);
 
-            rmCmd.CommandFunctor = node =>
+            appearanceCmd.CommandFunctor = node =>
             {
                 VoidFunctor<IAppearance> changeColourFunctor = (appearance => appearance.BackColor = Sd.Color.Yellow);
 
@@ -693,12 +690,10 @@ namespace torneTec.EIF.GUI.Library
                 {
                     // Identify sender;
 
-                    var node2 = sI.CurrentScope.Contents("Args");
+                    var args = sI.CurrentScope.Contents("Args") as Dsi.IFunction<string, object>;
 
-                    var args2 = node2 as Dsi.IFunction<string, object>;
-
-                    // Throws if Args is missing, since args2 is then null.
-                    sender = (Control)args2.Apply("this");
+                    // Throws if Args is missing, since args is then null.
+                    sender = (Control)args.Apply("this");
 
                     if (sender == null)
                     {
@@ -707,15 +702,15 @@ namespace torneTec.EIF.GUI.Library
 
                 }
 
-                ISelectionProvider<T> iXXProvider = sender as ISelectionProvider<T>;
+                ISelectionProvider<T> selectionProvider = sender as ISelectionProvider<T>;
 
-                if (iXXProvider == null)
+                if (selectionProvider == null)
                 {
                     return null;
                 }
 
 
-                IReadSet<T> selectionSet = iXXProvider.SelectionReadSet;
+                IReadSet<T> selectionSet = selectionProvider.SelectionReadSet;
 
 
                 Functor<T, VoidFunctor<IAppearance>> colorFunctor =
@@ -727,7 +722,7 @@ namespace torneTec.EIF.GUI.Library
 
 
 
-                SimpleProperty<Pair<int, T>, VoidFunctor<IAppearance>> iCTest = new SimpleProperty<Pair<int, T>, VoidFunctor<IAppearance>>();
+                SimpleProperty<Pair<int, T>, VoidFunctor<IAppearance>> appearanceProperty = new SimpleProperty<Pair<int, T>, VoidFunctor<IAppearance>>();
 
 
                 foreach (XmlNode childNode in node.ChildNodes)
@@ -749,11 +744,11 @@ namespace torneTec.EIF.GUI.Library
 
                                 VoidFunctor<object, PropertyChangedEventArgs<T, bool>> colorPropertyChanged =
                                      (sender1, e1) => {
-                                         iCTest.RaiseEvent(null);
+                                         appearanceProperty.RaiseEvent(null);
                                      };
 
-                                iCTest.ChangedWrapper.ConnectFunctor = (e => prop.Changed += colorPropertyChanged);
-                                iCTest.ChangedWrapper.UnConnectFunctor = (e => prop.Changed -= colorPropertyChanged);
+                                appearanceProperty.ChangedWrapper.ConnectFunctor = (e => prop.Changed += colorPropertyChanged);
+                                appearanceProperty.ChangedWrapper.UnConnectFunctor = (e => prop.Changed -= colorPropertyChanged);
                             }
                             else
                             {
@@ -770,12 +765,12 @@ namespace torneTec.EIF.GUI.Library
 
                 // Selected rows are never coloured; other rows are coloured yellow when
                 // BoolProperty is false, or always when there is none.
-                iCTest.SetGetterFunction(p => selectionSet.IsIn(p.Second) ? null : colorFunctor(p.Second));
+                appearanceProperty.SetGetterFunction(p => selectionSet.IsIn(p.Second) ? null : colorFunctor(p.Second));
 
-                return iCTest;
+                return appearanceProperty;
             };
 
-            return rmCmd;
+            return appearanceCmd;
         }
 
 
@@ -998,8 +993,7 @@ namespace torneTec.EIF.GUI.Library
                         return null;
                     }
                     IReadSet<IObjectBase> objects = (IReadSet<IObjectBase>)(object)elems;
-                    QualifiedInstanceIObjectBaseConversionReadSet<object> converted = new QualifiedInstanceIObjectBaseConversionReadSet<object>(access, objects);
-                    return converted;
+                    return new QualifiedInstanceIObjectBaseConversionReadSet<object>(access, objects);
                 }
                 return elems;
             }
@@ -1054,33 +1048,33 @@ namespace torneTec.EIF.GUI.Library
 
                     IReadSet<IObjectBase> selectedObjects = sender.SelectionReadSet;
 
-                    IProperty<IObjectBase, bool> iProperty = TorneTec.Hbc.Data.Helpers.Helpers.TransactionHelper.CreateTransactionedProperty<IObjectBase, bool>(
+                    IProperty<IObjectBase, bool> isDisabledProperty = TorneTec.Hbc.Data.Helpers.Helpers.TransactionHelper.CreateTransactionedProperty<IObjectBase, bool>(
                                              guiConfiguration.GetDataAccessor<bool>(guiConfiguration.GetAccess((Control)sender), "IsDisabled"),
                                              guiConfiguration.GetAccessFunctorFromControl(sender),
                                              (() => "Enable/Disable Elements"));
 
 
                     // No item is added for an empty selection or when IsDisabled cannot be set.
-                    if (selectedObjects.Count == 0 || !(bool)iProperty.SettableFunction.Apply(selectedObjects).FirstOrDefault<Bool3>())
+                    if (selectedObjects.Count == 0 || !(bool)isDisabledProperty.SettableFunction.Apply(selectedObjects).FirstOrDefault<Bool3>())
                     {
                         return null;
                     }
 
                     object objMenu = GetMenu(node);
                     string enablePropString = "Disable";
-                    bool currentStateIsDisabled = iProperty.GetterFunction.Apply(selectedObjects).FirstOrDefault<bool>();
+                    bool currentStateIsDisabled = isDisabledProperty.GetterFunction.Apply(selectedObjects).FirstOrDefault<bool>();
 
                     if (currentStateIsDisabled)
                     {
                         enablePropString = "Enable";
                     }
-                    GeneralMenuItem editMGP = new GeneralMenuItem(enablePropString, "GetAddEnableDisableMenuItemsDocumentedCommand", DynamicEnv);
-                    editMGP.Click += delegate (object sender1, EventArgs e1) {
+                    GeneralMenuItem enableDisableItem = new GeneralMenuItem(enablePropString, "GetAddEnableDisableMenuItemsDocumentedCommand", DynamicEnv);
+                    enableDisableItem.Click += delegate (object sender1, EventArgs e1) {
                         // Sets every selected object to the opposite of the first object's state
                         // as it was when the menu was built.
-                        iProperty.SetterFunction.Apply(selectedObjects.Select(oB => new Pair<IObjectBase, bool>(oB, !currentStateIsDisabled)));
+                        isDisabledProperty.SetterFunction.Apply(selectedObjects.Select(oB => new Pair<IObjectBase, bool>(oB, !currentStateIsDisabled)));
                     };
-                    MenuHelper.AddMenuItem(objMenu, editMGP);
+                    MenuHelper.AddMenuItem(objMenu, enableDisableItem);
                     return objMenu;
                 });
 
@@ -1092,38 +1086,38 @@ namespace torneTec.EIF.GUI.Library
 
         internal class MyEqComp : IEqualityComparer<object>
         {
-            private List<string> ignoreEntitties;
+            private List<string> ignoreEntities;
             private GuiConfiguration guiConfig;
-            public MyEqComp(List<string> ignoreEntitties, GuiConfiguration guiConfig) { this.ignoreEntitties = ignoreEntitties; this.guiConfig = guiConfig; }
+            public MyEqComp(List<string> ignoreEntities, GuiConfiguration guiConfig) { this.ignoreEntities = ignoreEntities; this.guiConfig = guiConfig; }
 
             /// <summary>
             /// Types that are excluded or have no virtual group only match a null key; all others
             /// need reference equality, which for strings only holds for the same instance, e.g.
             /// literals that are interned.
             /// </summary>
-            public bool Equals(object T, object R)
+            public bool Equals(object x, object y)
             {
-                if(ignoreEntitties.Contains(T as string))
+                if(ignoreEntities.Contains(x as string))
                 {
-                    if(R == null)
+                    if(y == null)
                     {
                         return true;
                     }
                     return false;
                 }
 
-                string groupName = guiConfig.GetGroupName((T as string).ToLower());
+                string groupName = guiConfig.GetGroupName((x as string).ToLower());
 
                 if(groupName == guiConfig.defaultGroupName)
                 {
-                    if (R == null)
+                    if (y == null)
                     {
                         return true;
                     }
                     return false;
                 }
 
-                if (T == R)
+                if (x == y)
                 {
                     return true;
                 }
@@ -1132,7 +1126,7 @@ namespace torneTec.EIF.GUI.Library
 
             }
 
-            public int GetHashCode(object T)
+            public int GetHashCode(object obj)
             {
                 // Returns the comparer's own hash and ignores the argument, so every key gets the
                 // same hash and only Equals tells them apart.
