@@ -129,8 +129,8 @@ namespace torneTec.EIF.GUI.Library
         {
             error = "";
             bool rt = false;
-            TorneTec.Hbc.Data.IAccessTransaction tE = null;
-            TorneTec.Hbc.Data.IAccessTransaction tmE = null;
+            TorneTec.Hbc.Data.IAccessTransaction writeTransaction = null;
+            TorneTec.Hbc.Data.IAccessTransaction readTransaction = null;
             int versionCurrentDataModel = -1;
             int oldVersionDataModel = -1;
             TorneTec.Hbc.Data.Access datKernelNew = null;
@@ -155,15 +155,15 @@ namespace torneTec.EIF.GUI.Library
                             // at -1 and no migration is done.
                             var dataAcc = dataKernel.DataAspect.GetDataAccessor<int>("Version");
                             var relationAcc = dataKernel.DataAspect.GetRelationAccessor("ModelPartEntities");
-                            tmE = datManagement.TransactionAspect.StartReadTransaction();
-                            var mPe = relationAcc.TopNodes.FirstOrDefault();
-                            if (mPe != null)
-                                versionCurrentDataModel = dataAcc.GetValue(mPe);
+                            readTransaction = datManagement.TransactionAspect.StartReadTransaction();
+                            var modelPart = relationAcc.TopNodes.FirstOrDefault();
+                            if (modelPart != null)
+                                versionCurrentDataModel = dataAcc.GetValue(modelPart);
                             // The read transaction is closed right away so that the write
-                            // transaction below can start. tmE is cleared so the cleanup after the
-                            // try does not end it twice.
-                            datManagement.TransactionAspect.EndReadTransaction(tmE);
-                            tmE = null;
+                            // transaction below can start. readTransaction is cleared so the
+                            // cleanup after the try does not end it twice.
+                            datManagement.TransactionAspect.EndReadTransaction(readTransaction);
+                            readTransaction = null;
 
                             XmlReaderSettings xmlReaderSettings = new XmlReaderSettings
                             {
@@ -195,23 +195,23 @@ namespace torneTec.EIF.GUI.Library
                                 }
                                 // From here on, deserialising goes into the temporary model and
                                 // the live model stays untouched.
-                                dataKernel = datKernelNew as TorneTec.Hbc.Data.Access;
-                                dataManagement = datManagementNew as TorneTec.Hbc.Data.Access;
+                                dataKernel = datKernelNew;
+                                dataManagement = datManagementNew;
                             }
                         }
 
                         // The write transaction is taken on whichever model is active, temporary
-                        // or live. tE is cleared after it ends so the cleanup does not end it
-                        // again.
-                        tE = dataManagement.TransactionAspect.StartWriteTransaction(true, true);
+                        // or live. writeTransaction is cleared after it ends so the cleanup
+                        // does not end it again.
+                        writeTransaction = dataManagement.TransactionAspect.StartWriteTransaction(true, true);
                         {
                             using (IDeserializer deserializer = Deserializer.Create(dataKernel, location.OpenCryptStream(FileMode.Open, FileAccess.Read, FileShare.Read)))
                             {
                                 deserializer.Deserialize();
                             }
 
-                            dataManagement.TransactionAspect.EndWriteTransaction(tE);
-                            tE = null;
+                            dataManagement.TransactionAspect.EndWriteTransaction(writeTransaction);
+                            writeTransaction = null;
                             
                             bool migrated = false;
                             
@@ -250,7 +250,7 @@ namespace torneTec.EIF.GUI.Library
                                 else
                                 {
                                     IFMsg.AddMessage(MessageType.Error, moduleStr, null, "Migration of project '{0}' failed. Error: {1} The project could not be loaded.", projectNameOnly, error);
-                                    MessageBox.Show("An error occurred while migrating the project.\nError: " + error + "" + "\n\n" + "Loading project failed.", moduleStr, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                    MessageBox.Show("An error occurred while migrating the project.\nError: " + error + "\n\n" + "Loading project failed.", moduleStr, MessageBoxButtons.OK, MessageBoxIcon.Error);
                                 }
                                 
                             }
@@ -276,7 +276,7 @@ namespace torneTec.EIF.GUI.Library
                     if (!skipVersionCheck)
                     {
                         IFMsg.AddMessage(MessageType.Error, moduleStr, null, "Loading project failed. Error: {0}", e.Message);
-                        MessageBox.Show("An error occurred while loading the project.\nError: " + e.Message + "" + "\n\n" + "Loading project failed.", moduleStr, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        MessageBox.Show("An error occurred while loading the project.\nError: " + e.Message + "\n\n" + "Loading project failed.", moduleStr, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
                     else
                     {
@@ -297,11 +297,11 @@ namespace torneTec.EIF.GUI.Library
                     }
                 }
                 // free temp transaction
-                if (tmE != null)
-                    datManagement.TransactionAspect.EndReadTransaction(tmE);
+                if (readTransaction != null)
+                    datManagement.TransactionAspect.EndReadTransaction(readTransaction);
 
-                if (tE != null)
-                    dataManagement.TransactionAspect.EndWriteTransaction(tE);
+                if (writeTransaction != null)
+                    dataManagement.TransactionAspect.EndWriteTransaction(writeTransaction);
 
                 // Frees the temporary model if the migration failed before it was disposed.
                 if (datKernelNew != null)
@@ -333,13 +333,13 @@ namespace torneTec.EIF.GUI.Library
             // this.dataKernel tells a user save apart from that internal one.
             error = "";
             bool rt = false;
-            TorneTec.Hbc.Data.IAccessTransaction tA = null;
+            TorneTec.Hbc.Data.IAccessTransaction readTransaction = null;
             string projectNameOnly = this.GetProjectName(file);
             this.InitAccessors(datKernel);
 
             try
             {
-                tA = datManagement.TransactionAspect.StartReadTransaction();
+                readTransaction = datManagement.TransactionAspect.StartReadTransaction();
                 // Written beside the target first, so that a failed save leaves the old file as it was.
                 Location location = new Location("file://" + file + ".tmp");
                 IRelationAccessor relation = datKernel.DataAspect.GetRelationAccessor("EntityTypeEntities");
@@ -353,9 +353,9 @@ namespace torneTec.EIF.GUI.Library
                         if (!guiConfiguration.MetaModelEntityTypeNames.Contains(dataAcc.GetValue(top)))
                         {
                             string name = dataAcc.GetValue(top);
-                            IRelationAccessor r = datKernel.DataAspect.GetRelationAccessor(name + "Entities");
+                            IRelationAccessor entities = datKernel.DataAspect.GetRelationAccessor(name + "Entities");
 
-                            serializer.Serialize(r);
+                            serializer.Serialize(entities);
                         }
                     }
                 }
@@ -366,8 +366,8 @@ namespace torneTec.EIF.GUI.Library
                     File.Delete(file);
                 }
                 File.Move(file + ".tmp", file);
-                datManagement.TransactionAspect.EndReadTransaction(tA);
-                tA = null;
+                datManagement.TransactionAspect.EndReadTransaction(readTransaction);
+                readTransaction = null;
 
                 if (this.dataKernel == datKernel)
                 {
@@ -381,7 +381,7 @@ namespace torneTec.EIF.GUI.Library
                 if (this.dataKernel == datKernel)
                 {
                     IFMsg.AddMessage(MessageType.Error, moduleStr, null, "Saving project failed. Error: {0}", e.Message);
-                    MessageBox.Show("An error occurred while saving the project.\nError: " + e.Message + "" + "\n\n" + "Saving project failed.", moduleStr, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show("An error occurred while saving the project.\nError: " + e.Message + "\n\n" + "Saving project failed.", moduleStr, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
                 else
                 {
@@ -389,8 +389,8 @@ namespace torneTec.EIF.GUI.Library
                 }
             }
 
-            if (tA != null)
-                datManagement.TransactionAspect.EndReadTransaction(tA);
+            if (readTransaction != null)
+                datManagement.TransactionAspect.EndReadTransaction(readTransaction);
 
             return rt;
         }
