@@ -91,7 +91,7 @@ namespace torneTec.EIF.GUI.Library
             // Read lazily so the column and status types follow whatever hierarchy is stored on
             // the control at the time they are queried, not only the value present now. Yields an
             // empty sequence while no hierarchy is set.
-            Functor<IEnumerable<string>> tupF =
+            Functor<IEnumerable<string>> hierarchyNamesFunctor =
                 () =>
                 {
                     var t = (NTuple<string>) AdditionalControlData.GetAdditionalData(ctrl, HierarchyRelationName);
@@ -101,21 +101,21 @@ namespace torneTec.EIF.GUI.Library
                     }
                     return t.ValueList;
                 };
-            var colnType = confManager.GetOneOfRelatedType1(ColumnsRelationName, tupF);
-            AdditionalControlData.SetAdditionalDataType(ctrl, ColumnsRelationName, colnType);
+            var columnsType = confManager.GetOneOfRelatedType1(ColumnsRelationName, hierarchyNamesFunctor);
+            AdditionalControlData.SetAdditionalDataType(ctrl, ColumnsRelationName, columnsType);
             // Must run after the column type is registered, since the modifier targets the
             // "Columns" entry.
             AdditionalControlData.AddDataModifierSimple1(ctrl, 0f, ColumnsRelationName);
             IEnumerable<object> values = hierarchyType.Values;
             // The first allowed hierarchy value becomes the default; this is set after the columns
-            // type so tupF sees no hierarchy during that earlier lookup.
+            // type so hierarchyNamesFunctor sees no hierarchy during that earlier lookup.
             AdditionalControlData.SetAdditionalData(ctrl, HierarchyRelationName,
                 CompareEnumerables.AccessIndex(values, 0));
             AdditionalControlData.SetAdditionalDataType(ctrl, FlattenHierarchyName, ITypeServicePoint.boolType);
             AdditionalControlData.SetAdditionalData(ctrl, FlattenHierarchyName, false);
             // Queried after the hierarchy default is stored, so the status type is derived from
             // that default hierarchy.
-            var statusType = confManager.GetOneOfRelatedType1(ErrorStatusName, tupF);
+            var statusType = confManager.GetOneOfRelatedType1(ErrorStatusName, hierarchyNamesFunctor);
             values = statusType.Values;
             AdditionalControlData.SetAdditionalDataType(ctrl, ErrorStatusName, statusType);
             AdditionalControlData.SetAdditionalData(ctrl, ErrorStatusName, CompareEnumerables.AccessIndex(values, 0));
@@ -159,7 +159,7 @@ namespace torneTec.EIF.GUI.Library
                     // below by the manager of an inner tree view.
                     GUIConfManagerLib.TryGetValue(vis, out subConfMgr);
                     var prop = sender as IProperty<string, object>;
-                    IFunction<string, object> GFun = prop.GetterFunction;
+                    IFunction<string, object> settings = prop.GetterFunction;
                     bool hasHierarchyChanged = false, hasColumnChanged = false, hasErrorStatusChanged = false;
                     if (eA == null || eA.Changed == null || eA.Changed.PreSet == null)
                     {
@@ -196,7 +196,7 @@ namespace torneTec.EIF.GUI.Library
                             GUIConfManagerLib.TryGetValue(tv, out subConfMgr);
                             var rowApp =
                                 subConfMgr.GetProperty1<Pair<int, IObjectBase>, VoidFunctor<IAppearance>>(
-                                    GetObjectAsIEnumerable(GFun.Apply(ErrorStatusName)),
+                                    GetObjectAsIEnumerable(settings.Apply(ErrorStatusName)),
                                     generalSettings);
                             tv.RowAppearance = rowApp;
                         }
@@ -206,9 +206,9 @@ namespace torneTec.EIF.GUI.Library
                     {
                         // Assumes vis implements IColumnVisualization<T> and carries "Access"
                         // data; either missing throws.
-                        var colC = vis as IColumnVisualization<T>;
-                        var columnNames = GetObjectAsIEnumerable(GFun.Apply(ColumnsRelationName));
-                        colC.Columns = subConfMgr.GetColumns1<T>(columnNames, generalSettings);
+                        var columnVisualization = vis as IColumnVisualization<T>;
+                        var columnNames = GetObjectAsIEnumerable(settings.Apply(ColumnsRelationName));
+                        columnVisualization.Columns = subConfMgr.GetColumns1<T>(columnNames, generalSettings);
                         var access = AdditionalControlData.GetAdditionalData(vis, "Access", true) as Access;
                         // The container passes the Access instance to the relation lookup for the
                         // status relation.
@@ -222,13 +222,13 @@ namespace torneTec.EIF.GUI.Library
                         var relStatus =
                             access.DataAspect.GetRelationAccessor(
                                 "torneTec_EIF_ConfigurationEntitiesTodSPACE_EIF_Cfg_Status", cont);
-                        Functor<T, object> icoF = delegate(T node)
+                        Functor<T, object> iconFunctor = delegate(T node)
                         {
                             {
                                 Functor<IObjectBase, object> getIcon = delegate(IObjectBase obj)
                                 {
                                     // Each icon request reads inside its own read transaction.
-                                    IAccessTransaction tra = access.TransactionAspect.StartReadTransaction();
+                                    IAccessTransaction readTransaction = access.TransactionAspect.StartReadTransaction();
                                     uint flags = 0;
                                     uint statusValueOfFirstChild = 0;
                                     try
@@ -241,7 +241,7 @@ namespace torneTec.EIF.GUI.Library
                                             flags |= 16u;
                                         }
                                     }
-                                    catch (Exception exception)
+                                    catch (Exception)
                                     {
                                     }
 
@@ -249,18 +249,17 @@ namespace torneTec.EIF.GUI.Library
                                     {
                                         // Only the first related status child decides the icon
                                         // status; with no child it stays 0.
-                                        var fch = relStatus.Children(obj).FirstOrDefault();
-                                        if (fch != null)
+                                        var firstStatus = relStatus.Children(obj).FirstOrDefault();
+                                        if (firstStatus != null)
                                         {
-                                            UInt32 status = datStatus.GetValue(fch);
-                                            statusValueOfFirstChild = status;
+                                            statusValueOfFirstChild = datStatus.GetValue(firstStatus);
                                         }
                                     }
 
-                                    System.String etName = datEntityTypeName.GetValue(obj);
+                                    string etName = datEntityTypeName.GetValue(obj);
                                     // The transaction ends here, so a throw from the status or
                                     // entity-type reads above leaves it open.
-                                    access.TransactionAspect.EndReadTransaction(tra);
+                                    access.TransactionAspect.EndReadTransaction(readTransaction);
                                     if (etName != null)
                                     {
                                         // Entity type names are lower-cased before the dictionary
@@ -288,13 +287,13 @@ namespace torneTec.EIF.GUI.Library
                                             // A group's icon comes from its first child's entity
                                             // type with the prefix "group_"; an empty group gets
                                             // no icon.
-                                            var GrObj = obj as Group<object>;
-                                            IObjectBase group = GrObj.Children.FirstOrDefault();
-                                            if (group != null)
+                                            var groupObj = obj as Group<object>;
+                                            IObjectBase firstChild = groupObj.Children.FirstOrDefault();
+                                            if (firstChild != null)
                                             {
-                                                tra = access.TransactionAspect.StartReadTransaction();
-                                                etName = datEntityTypeName.GetValue(group);
-                                                access.TransactionAspect.EndReadTransaction(tra);
+                                                readTransaction = access.TransactionAspect.StartReadTransaction();
+                                                etName = datEntityTypeName.GetValue(firstChild);
+                                                access.TransactionAspect.EndReadTransaction(readTransaction);
                                                 return
                                                     guiConfiguration.GetIconFromDictionary("group_" + etName?.ToLower(),
                                                         flags, statusValueOfFirstChild);
@@ -308,7 +307,7 @@ namespace torneTec.EIF.GUI.Library
                             }
                         };
                         SimpleProperty<T, object> iconProp = new SimpleProperty<T, object>();
-                        iconProp.SetGetterFunction(icoF);
+                        iconProp.SetGetterFunction(iconFunctor);
                         // Any status change raises the icon property's event so that icons are
                         // recomputed; the subscription exists only while the wrapper is connected.
                         VoidFunctor<object, PropertyChangedEventArgs<IObjectBase, uint>> statPropChanged =
@@ -318,27 +317,27 @@ namespace torneTec.EIF.GUI.Library
                             };
                         iconProp.ChangedWrapper.ConnectFunctor = e => datStatus.Changed += statPropChanged;
                         iconProp.ChangedWrapper.UnConnectFunctor = e => datStatus.Changed -= statPropChanged;
-                        colC.SetTypeIconProperty(iconProp);
+                        columnVisualization.SetTypeIconProperty(iconProp);
                     }
 
                     if (hasHierarchyChanged)
                     {
-                        var treV = vis as IHierarchyVisualization<T>;
-                        if (treV != null)
+                        var hierarchyVisualization = vis as IHierarchyVisualization<T>;
+                        if (hierarchyVisualization != null)
                         {
-                            var gw = GetObjectAsIEnumerable(GFun.Apply(HierarchyRelationName));
-                            IForest<T> forest = subConfMgr.GetForest1<T>(gw, generalSettings);
+                            var hierarchyNames = GetObjectAsIEnumerable(settings.Apply(HierarchyRelationName));
+                            IForest<T> forest = subConfMgr.GetForest1<T>(hierarchyNames, generalSettings);
                             // The forest is kept on the control as "MainForest" as well as being
                             // assigned to the view.
                             AdditionalControlData.SetAdditionalData(vis, "MainForest", forest);
-                            treV.Forest = forest;
+                            hierarchyVisualization.Forest = forest;
                         }
                     }
 
                     // View controllers are reapplied on every change, not only on a hierarchy
                     // change.
                     subConfMgr.SetViewControllers1(vis as IViewControllerVisualization,
-                        GetObjectAsIEnumerable(GFun.Apply(HierarchyRelationName)),
+                        GetObjectAsIEnumerable(settings.Apply(HierarchyRelationName)),
                         generalSettings);
                 };
             return result;
@@ -441,7 +440,7 @@ namespace torneTec.EIF.GUI.Library
                 InitializeAdditionalDataForExtendedTreeView(ctrl, guiConfiguration.DefaultAccessInstance, names);
             var tv = AddExtendedTreeView(ctrl, settings, methodGetIcon);
             var eTV = (ExtendedTreeView<IObjectBase>) tv;
-            Functor<Control, IFunction<string, object>, object> del =
+            Functor<Control, IFunction<string, object>, object> reset =
                 delegate(Control ctrl1, IFunction<string, object> args)
                 {
                     eTV.Columns = null;
@@ -453,7 +452,7 @@ namespace torneTec.EIF.GUI.Library
                     AdditionalControlData.CallMethod(ctrl1, "Refill", null);
                     return null;
                 };
-            AdditionalControlData.AddMethod(tv, "Reset", del);
+            AdditionalControlData.AddMethod(tv, "Reset", reset);
             guiConfiguration.WindowManager.AssociateData(tv, "CurrentAccessInstance");
         }
 
@@ -480,14 +479,14 @@ namespace torneTec.EIF.GUI.Library
             }
 
             tV.ColumnMinWidth = initialWidth;
-            Functor<Control, IFunction<string, object>, object> del =
+            Functor<Control, IFunction<string, object>, object> reset =
                 delegate(Control ctrl, IFunction<string, object> args)
                 {
                     tV.Columns = null;
                     tV.Forest = null;
-                    var tT =
+                    var settings =
                         InitializeAdditionalDataForExtendedTreeView(tV, guiConfiguration.DefaultAccessInstance, names);
-                    ConfigureTreeView(tV, tT, true, methodGetIcon);
+                    ConfigureTreeView(tV, settings, true, methodGetIcon);
                     return null;
                 };
             // The browser is read-only: every cell editor is cancelled.
@@ -497,7 +496,7 @@ namespace torneTec.EIF.GUI.Library
             // duplicate keys.
             GUIConfManagerLib.Add(tV, guiConfiguration.CreateGUIConfigurationManager(guiConfigXMLs, out sI));
             tV.Disposed += (e, k) => { GUIConfManagerLib.Remove(tV); };
-            AdditionalControlData.AddMethod(tV, "Reset", del);
+            AdditionalControlData.AddMethod(tV, "Reset", reset);
             guiConfiguration.WindowManager.AssociateData(tV, "CurrentAccessInstance");
             tV.SetForestTransactionFunctor(GetTreeViewForestTransaction);
             return tV;

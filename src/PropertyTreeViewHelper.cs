@@ -63,9 +63,9 @@ namespace torneTec.EIF.GUI.Library
 
         /**** IFGUIPropertyTreeCreateControl *****/
 
-        public Control Create(Control parent, string viewName, List<string> guiConfigXMLa)
+        public Control Create(Control parent, string viewName, List<string> guiConfigXMLs)
         {
-            return CreatePropertyGrid(parent, viewName, guiConfigXMLa);
+            return CreatePropertyGrid(parent, viewName, guiConfigXMLs);
         }
 
         public PropertyTreeViewHelper( object baseObject )
@@ -120,13 +120,13 @@ namespace torneTec.EIF.GUI.Library
 				// read-only, so the column cannot edit it.
 				if (s.StartsWith(localConstPrefix))
 				{
-					string s1 = s.Substring(localConstPrefix.Length);
+					string fieldName = s.Substring(localConstPrefix.Length);
 					
 					prop = QualifiedInstanceHelper.GetProperty<object>(
                                         delegate(Access access)
 					                    {
                                             IDataAccessor<object> dataAccessor = 
-                                                    access.DataAspect.GetDataAccessor<object>(s1);
+                                                    access.DataAspect.GetDataAccessor<object>(fieldName);
 
                                             return new ReadOnlyDecoratorDataAccessor<object>(dataAccessor);
                                         });
@@ -140,10 +140,10 @@ namespace torneTec.EIF.GUI.Library
 												});
 				}
 
-				SimpleProperty<QualifiedInstance, object> gp = SimpleProperty<QualifiedInstance, object>.CreateWithDictionary(prop);
+				SimpleProperty<QualifiedInstance, object> captionedProp = SimpleProperty<QualifiedInstance, object>.CreateWithDictionary(prop);
 				// The caption keeps the name as written, including any "@" prefix.
-				gp.SetAdditionalInformation("Caption", s);
-				return gp;
+				captionedProp.SetAdditionalInformation("Caption", s);
+				return captionedProp;
 			};
 
             progVarDictionary.SetDefaultFunction(findProgVarFunctor);
@@ -152,7 +152,7 @@ namespace torneTec.EIF.GUI.Library
 
 			pM.FindPropertyFunctor = progVarDictionary.Apply;
 
-			SimpleInterpreter sIPM = pM.GetDefaultInterpreter();
+			SimpleInterpreter interpreter = pM.GetDefaultInterpreter();
 
 			// Null or empty configuration lists leave only the defaults; empty strings within the
 			// list are skipped.
@@ -164,7 +164,7 @@ namespace torneTec.EIF.GUI.Library
 				{
 					if (!string.IsNullOrEmpty(guiConfigXML))
 					{
-						sIPM.Interpret(guiConfigXML);
+						interpreter.Interpret(guiConfigXML);
 					}
 				}
 			}
@@ -245,7 +245,7 @@ namespace torneTec.EIF.GUI.Library
             tV.VisualizationModifierSettings = settingsVisProperty;
 
             ///// Init ViewSettings ////
-            Functor<Control, IFunction<string, object>, object> fctInitViewSettingsProps =
+            Functor<Control, IFunction<string, object>, object> resetView =
                     delegate(Control ctrl, IFunction<string, object> args)
                     {
                         Object mainGUI = Object.CreateObject<Object>( "torneTec.EIF.MainGUI" );
@@ -268,7 +268,7 @@ namespace torneTec.EIF.GUI.Library
                         return null;
                     };
 
-            AdditionalControlData.AddMethod(tV, "Reset", fctInitViewSettingsProps);
+            AdditionalControlData.AddMethod(tV, "Reset", resetView);
             this.guiConfiguration.WindowManager.AssociateData(tV, "CurrentAccessInstance");
 
             // Called after all functors and data are set so the tree is built with them.
@@ -291,42 +291,42 @@ namespace torneTec.EIF.GUI.Library
             // Every new view starts with the "All" view, matching the manager's default view.
             AdditionalControlData.SetAdditionalData(ctrl, PropertyCurrentViewName, "All");
 
-            Set<string> s1 = new Set<string>();
-            s1.Add(PropertyCurrentViewName);
+            Set<string> settingNames = new Set<string>();
+            settingNames.Add(PropertyCurrentViewName);
 
-            return AdditionalControlData.GetAdditionalDataAsProperty(ctrl, s1);
+            return AdditionalControlData.GetAdditionalDataAsProperty(ctrl, settingNames);
         }
 
         // relevant property
         private IProperty<QualifiedInstance, IForest<IProperty<QualifiedInstance, object>>> GetRelevantPropertyProperty(
-                IProperty<string, object> sVP, Control ctrl)
+                IProperty<string, object> settingsVisProperty, Control ctrl)
         {
-            SimpleProperty<QualifiedInstance, IForest<IProperty<QualifiedInstance, object>>> sP =
+            SimpleProperty<QualifiedInstance, IForest<IProperty<QualifiedInstance, object>>> relevantProperty =
                             new SimpleProperty<QualifiedInstance, IForest<IProperty<QualifiedInstance, object>>>();
 
-            sP.SetGetterFunction(
+            relevantProperty.SetGetterFunction(
                 delegate(QualifiedInstance oB)
                 {
                     PropertyManager<QualifiedInstance> pM;
                     GUIPropManagerLib.TryGetValue(ctrl, out pM);
                     // The selected view name and the object together pick which property forest is
                     // shown.
-                    return (IForest<IProperty<QualifiedInstance, object>>)pM.Apply((string)sVP.GetterFunction.Apply(PropertyCurrentViewName), oB);
+                    return (IForest<IProperty<QualifiedInstance, object>>)pM.Apply((string)settingsVisProperty.GetterFunction.Apply(PropertyCurrentViewName), oB);
                 }
                 );
 
             // Changing the current view raises a change on the relevant property so the tree
             // refreshes its columns.
-            sVP.Changed += new VoidFunctor<object, PropertyChangedEventArgs<string, object>>(
+            settingsVisProperty.Changed += new VoidFunctor<object, PropertyChangedEventArgs<string, object>>(
                 #region delegate
                 delegate(object o, PropertyChangedEventArgs<string, object> eA)
                 {
-                    sP.RaiseEvent(null as PropertyChangedEventArgs<QualifiedInstance, IForest<IProperty<QualifiedInstance, object>>>);
+                    relevantProperty.RaiseEvent(null as PropertyChangedEventArgs<QualifiedInstance, IForest<IProperty<QualifiedInstance, object>>>);
                 }
                 #endregion
                 );
 
-            return sP;
+            return relevantProperty;
         }
 
         // control Selector
