@@ -191,7 +191,7 @@ namespace torneTec.EIF.GUI.Library
             return option;
         }
 
-        private void dataGridView1_CurrentCellDirtyStateChanged(object sender, EventArgs e)
+        private void dataGridViewFilters_CurrentCellDirtyStateChanged(object sender, EventArgs e)
         {
             if (dataGridViewFilters.IsCurrentCellDirty)
             {
@@ -201,7 +201,7 @@ namespace torneTec.EIF.GUI.Library
             }
         }
 
-        private void dataGridView1_CellValueChanged(object sender, DataGridViewCellEventArgs e)
+        private void dataGridViewFilters_CellValueChanged(object sender, DataGridViewCellEventArgs e)
         {
             if (e.RowIndex < 0)
             {
@@ -384,8 +384,8 @@ namespace torneTec.EIF.GUI.Library
             this.dataGridViewFilters.ShowRowErrors = false;
             this.dataGridViewFilters.Size = new System.Drawing.Size(456, 150);
             this.dataGridViewFilters.TabIndex = 0;
-            this.dataGridViewFilters.CellValueChanged += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridView1_CellValueChanged);
-            this.dataGridViewFilters.CurrentCellDirtyStateChanged += new System.EventHandler(this.dataGridView1_CurrentCellDirtyStateChanged);
+            this.dataGridViewFilters.CellValueChanged += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridViewFilters_CellValueChanged);
+            this.dataGridViewFilters.CurrentCellDirtyStateChanged += new System.EventHandler(this.dataGridViewFilters_CurrentCellDirtyStateChanged);
             // 
             // IconColumn
             // 

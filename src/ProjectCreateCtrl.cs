@@ -17,7 +17,7 @@ namespace torneTec.EIF.GUI.Library
         private string dlgTitle = "Project Manager";
 
         // Regular expression for invalid file name characters
-        private static Regex r = new Regex(string.Concat("[", Regex.Escape("\\/:*?\"<>|"), "]"), RegexOptions.Compiled);
+        private static Regex invalidFileNameChars = new Regex(string.Concat("[", Regex.Escape("\\/:*?\"<>|"), "]"), RegexOptions.Compiled);
 
         #region Constructor(s) / Destructor
 
@@ -31,16 +31,16 @@ namespace torneTec.EIF.GUI.Library
             buttonManageRootFolders.Image = Properties.Resources.ManageRootFolders.ToBitmap();
 
             // set tool tips
-            ToolTip tlpProjectTemplate = new ToolTip();
-            tlpProjectTemplate.AutoPopDelay = 5000;
-            tlpProjectTemplate.InitialDelay = 1000;
-            tlpProjectTemplate.ReshowDelay = 500;
-            tlpProjectTemplate.ShowAlways = true;
-            tlpProjectTemplate.SetToolTip(this.buttonProjectOpen, "Browse for an existing project.");
-            tlpProjectTemplate.SetToolTip(this.buttonManageRootFolders, "Open another root directory or create a new one.");
-            tlpProjectTemplate.SetToolTip(this.textBoxProjectName,
+            ToolTip toolTips = new ToolTip();
+            toolTips.AutoPopDelay = 5000;
+            toolTips.InitialDelay = 1000;
+            toolTips.ReshowDelay = 500;
+            toolTips.ShowAlways = true;
+            toolTips.SetToolTip(this.buttonProjectOpen, "Browse for an existing project.");
+            toolTips.SetToolTip(this.buttonManageRootFolders, "Open another root directory or create a new one.");
+            toolTips.SetToolTip(this.textBoxProjectName,
                 "The name must comply with the restrictions for file names,\ni.e: the characters \\ / : * ? \" < > | are not allowed.");
-            tlpProjectTemplate.SetToolTip(this.comboBoxRootFolders, "Select one of the predefined root directories.");
+            toolTips.SetToolTip(this.comboBoxRootFolders, "Select one of the predefined root directories.");
             
             // The control starts hidden. The wizard shows it, and that raises VisibleChanged to
             // focus the name field.
@@ -197,10 +197,10 @@ namespace torneTec.EIF.GUI.Library
                     }
                 }
                 // collect parameters
-                Dictionary<string, object> d = new Dictionary<string, object>();
-                d.Add(this.textBoxProjectName.Name, this.textBoxProjectName.Text);
-                d.Add(this.comboBoxRootFolders.Name, this.comboBoxRootFolders.Text);
-                pageParams = d;
+                Dictionary<string, object> existingProjectParams = new Dictionary<string, object>();
+                existingProjectParams.Add(this.textBoxProjectName.Name, this.textBoxProjectName.Text);
+                existingProjectParams.Add(this.comboBoxRootFolders.Name, this.comboBoxRootFolders.Text);
+                pageParams = existingProjectParams;
                 return true;
             }
 
@@ -219,10 +219,10 @@ namespace torneTec.EIF.GUI.Library
             }
 
             // collect parameters
-            Dictionary<string, object> d2 = new Dictionary<string, object>();
-            d2.Add(this.textBoxProjectName.Name, this.textBoxProjectName.Text);
-            d2.Add(this.comboBoxRootFolders.Name, this.comboBoxRootFolders.Text);
-            pageParams = d2;
+            Dictionary<string, object> newProjectParams = new Dictionary<string, object>();
+            newProjectParams.Add(this.textBoxProjectName.Name, this.textBoxProjectName.Text);
+            newProjectParams.Add(this.comboBoxRootFolders.Name, this.comboBoxRootFolders.Text);
+            pageParams = newProjectParams;
 
             return true;
         }
@@ -249,7 +249,7 @@ namespace torneTec.EIF.GUI.Library
             }
 
             // Is string valid for a file name?
-            if (r.IsMatch(projectName))
+            if (invalidFileNameChars.IsMatch(projectName))
             {
                 error = "The name '" + projectName + "' contains characters that are not allowed for project names." +
                     " A project name must not contain one of the following characters: \\ / : * ? \" < > |.";
@@ -272,12 +272,12 @@ namespace torneTec.EIF.GUI.Library
 
         private void buttonProjectOpen_Click(object sender, EventArgs e)
         {
-            SelectProject frm = new SelectProject(this.comboBoxRootFolders.Text, false);
-            if (frm.ShowDialog(this) == DialogResult.OK)
+            SelectProject selectProjectDlg = new SelectProject(this.comboBoxRootFolders.Text, false);
+            if (selectProjectDlg.ShowDialog(this) == DialogResult.OK)
             {
-                this.textBoxProjectName.Text = frm.selectedProject;
+                this.textBoxProjectName.Text = selectProjectDlg.selectedProject;
             }
-            frm.Dispose();
+            selectProjectDlg.Dispose();
         }
 
         private int FindItem(string path)
@@ -332,11 +332,11 @@ namespace torneTec.EIF.GUI.Library
         private void ValidateChangedCombo(string newRoot)
         {
             int index = FindItem(newRoot);
-            string retVal;
+            string error;
             string fixedPath;
-            if (!GuiConfiguration.ValidatePath(newRoot, out retVal, out fixedPath))
+            if (!GuiConfiguration.ValidatePath(newRoot, out error, out fixedPath))
             {
-                MessageBox.Show(retVal, dlgTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(error, dlgTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 if (index >= 0)
                 {
                     // An invalid path already in the list is dropped and the list is saved again,
@@ -443,7 +443,7 @@ namespace torneTec.EIF.GUI.Library
                 return;
             }
             // Is string valid for a file name?
-            if (r.IsMatch(projectNameNew))
+            if (invalidFileNameChars.IsMatch(projectNameNew))
             {
                 MessageBox.Show("The name '" + projectNameNew + "' contains characters that are not allowed for project names. A project name must not contain one of the following characters: \\ / : * ? \" < > |.", dlgTitle, MessageBoxButtons.OK,
                     MessageBoxIcon.Error);

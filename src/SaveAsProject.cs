@@ -26,7 +26,7 @@ namespace torneTec.EIF.GUI.Library
         /// Matches any one of the characters that are not allowed in file names, \ / : * ? " &lt;
         /// &gt; |, which are listed in the tooltip.
         /// </summary>
-        private static Regex r = new Regex(string.Format("[{0}]", Regex.Escape(@"\/:*?" + "\"" + @"<>|")), RegexOptions.Compiled);
+        private static Regex invalidFileNameChars = new Regex(string.Format("[{0}]", Regex.Escape(@"\/:*?" + "\"" + @"<>|")), RegexOptions.Compiled);
 
         #endregion
         #region constructor
@@ -205,7 +205,7 @@ namespace torneTec.EIF.GUI.Library
                 return false;
             }
             // disallow names containing invalid characters
-            if (r.IsMatch(projectNameNew))
+            if (invalidFileNameChars.IsMatch(projectNameNew))
             {
                 var msgTxt = "The name '" + projectNameNew + "' contains characters that are not allowed for project names. " +
                     "A project name must not contain one of the following characters: \\ / : * ? \" < > |.";
@@ -254,18 +254,18 @@ namespace torneTec.EIF.GUI.Library
             // Proj_002, Proj_003. A non-empty old name is kept unless a folder with that name
             // already exists.
             int i = 2;
-            string dName = currentProjectName + "_001";
+            string projectName = currentProjectName + "_001";
             if (!string.IsNullOrEmpty(projectNameOld))
-                dName = projectNameOld;
+                projectName = projectNameOld;
 
-            string defName = path + dName;
-            while (Directory.Exists(defName))
+            string projectPath = path + projectName;
+            while (Directory.Exists(projectPath))
             {
-                dName = currentProjectName + "_" + i.ToString("D3");
-                defName = path + dName;
+                projectName = currentProjectName + "_" + i.ToString("D3");
+                projectPath = path + projectName;
                 i++;
             }
-            return dName;
+            return projectName;
         }
         #endregion
     }
